@@ -1,4 +1,4 @@
-namespace CsCalcLib;
+namespace CsCalcNoDateLib;
 /// <summary>
 /// Fills block from index with up to number characters and returns how many were read.
 /// </summary>

@@ -1,4 +1,4 @@
-namespace CsCalcLib;
+namespace CsCalcNoDateLib;
 /// <summary>
 /// Error raised by functions; its message is shown to the user as-is when it escapes a registered
 /// method.

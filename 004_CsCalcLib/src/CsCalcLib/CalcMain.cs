@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace CsCalcLib
+namespace CsCalcNoDateLib
 {
     public class CalcMain
     {

@@ -5,7 +5,7 @@ using System.Linq;
 using QUT.Gppg;
 using System.Globalization;
 
-namespace CsCalcLib
+namespace CsCalcNoDateLib
 {
 [GeneratedCode("Gardens Point Parser Generator", "1.5.2")]
 public class Parser: ShiftReduceParser<ValueType, LexLocation>

@@ -1,5 +1,5 @@
 using DecimalMath;
-namespace CsCalcLib;
+namespace CsCalcNoDateLib;
 /// <summary>
 /// Calculator value kept as a decimal, rounded when set from a decimal or double.
 /// </summary>

@@ -1,6 +1,6 @@
 using System.Reflection;
 using cssys;
-namespace CsCalcLib;
+namespace CsCalcNoDateLib;
 /// <summary>
 /// Registry of functions the calculator can call, either public static methods taken from a type or
 /// named callbacks.

@@ -1,4 +1,4 @@
-namespace CsCalcLib;
+namespace CsCalcNoDateLib;
 /// <summary>
 /// Token numbers from 2 upward, as the parser runtime expects; terminals start after error and EOF.
 /// </summary>

@@ -1,4 +1,4 @@
-namespace CsCalcLib;
+namespace CsCalcNoDateLib;
 /// <summary>
 /// Value carried on the parser stack: a number, a string or an argument list.
 /// </summary>

@@ -1,0 +1,20 @@
+namespace CsCalcLibTest
+{
+	//
+	// 概要:
+	//     Functions every calculator has; CalcMain registers this class once per process. Names are
+	//     lower-case so that GetFunction, which lower-cases the name it looks for, finds them.
+	public static class DefaultGlobalFunctions
+	{
+		/// <summary>
+		/// n! for the postfix '!' and fact(n): the product of the whole numbers 2..n.
+		/// </summary>
+		public static decimal fact(int n)
+		{
+			decimal result = 1;
+			for (int i = 2; i <= n; i++)
+				result *= i;
+			return result;
+		}
+	}
+}
