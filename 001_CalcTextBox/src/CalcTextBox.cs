@@ -87,6 +87,7 @@ namespace CalcTextBox
         {
             _adorner = new ControlAdorner((UIElement)sender, true, false);
             Border border = WpfResource.LoadXamlControlTemplate<Border>(cssys.Resource.Uri("CalcTextBox", "resources/Resource.xaml"), "calcTextBox_Result", this);
+            _result = (TextBlock)VisualTreeUtil.FindFirstChild(border, typeof(TextBlock));
             _adorner.Content = border;
             _result.Text = "";
 
