@@ -79,13 +79,13 @@ namespace SxBinary
 					case Type.OR2:
 						return _values[0].Long == 0 && _values[1].Long == 0 ? 0 : 1;
 					case Type.GT:
-						return _values[0].Long < _values[1].Long ? 1 : 0;
-					case Type.GE:
-						return _values[0].Long <= _values[1].Long ? 1 : 0;
-					case Type.LT:
 						return _values[0].Long > _values[1].Long ? 1 : 0;
-					case Type.LE:
+					case Type.GE:
 						return _values[0].Long >= _values[1].Long ? 1 : 0;
+					case Type.LT:
+						return _values[0].Long < _values[1].Long ? 1 : 0;
+					case Type.LE:
+						return _values[0].Long <= _values[1].Long ? 1 : 0;
 					case Type.EQ:
 						return _values[0].Long == _values[1].Long ? 1 : 0;
 					case Type.NE:

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using cssys;
-using cscalcengine;
 
 using QUT.Gppg;
 using System.IO;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.CodeDom.Compiler;
 using System.Globalization;
 using QUT.Gppg;
-using SBinaryEdit;
+using static SxBinary.SBinaryEdit;
 using scbscript;
 
 namespace SxBinary
@@ -497,13 +497,13 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		if(ValueStack[ValueStack.Depth-5].typenode.Type >= SBItem.Types.Float)
 		{
         		main.Notifies.OutError(LocationStack[LocationStack.Depth-5],"A syntax error has been occurred.");
-        		yyerrok();
+        		YYAbort();
 		}
-		TypeNode tn = new TypeNode((SBItem.Types)(SBItem.Types.String8 + (int)ValueStack[ValueStack.Depth-5].typenode.Type/2),(int)ValueStack[ValueStack.Depth-2].v);
+		TypeNode tn = new TypeNode((SBItem.Types)(SBItem.Types.Bits8 + (int)ValueStack[ValueStack.Depth-5].typenode.Type/2),(int)ValueStack[ValueStack.Depth-2].v);
 		SBItem item = main.CreateSBItem(ValueStack[ValueStack.Depth-4].str,tn,null);
 		if(item == null){
 			main.Notifies.OutError(LocationStack[LocationStack.Depth-5],"The bit count is overflow.");
-        		yyerrok();
+        		YYAbort();
 		}
 		item.Location = LocationStack[LocationStack.Depth-5];
 		main.LastItem = item;
@@ -548,13 +548,13 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		if(ValueStack[ValueStack.Depth-5].typenode.Type >= SBItem.Types.Float)
 		{
         		main.Notifies.OutError(LocationStack[LocationStack.Depth-5],"A syntax error has been occurred.");
-        		yyerrok();
+        		YYAbort();
 		}
-		TypeNode ntn = new TypeNode((SBItem.Types)(SBItem.Types.String8 + (int)ValueStack[ValueStack.Depth-5].typenode.Type/2),(int)ValueStack[ValueStack.Depth-2].v);
+		TypeNode ntn = new TypeNode((SBItem.Types)(SBItem.Types.Bits8 + (int)ValueStack[ValueStack.Depth-5].typenode.Type/2),(int)ValueStack[ValueStack.Depth-2].v);
 		SBItem nitem = main.CreateSBItem("_",ntn,null);
 		if(nitem == null){
 			main.Notifies.OutError(LocationStack[LocationStack.Depth-5],"The bit count is overflow.");
-        		yyerrok();
+        		YYAbort();
 		}
 		nitem.Location = LocationStack[LocationStack.Depth-5];
 		main.LastItem = nitem;
@@ -609,7 +609,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 { CurrentSemanticValue.typenode = new TypeNode(SBItem.Types.Double); CurrentSemanticValue.typenode.Location = LocationStack[LocationStack.Depth-1]; }
 	    break;
 	  case 45: // type -> CHAR, "(", stringtype, ")"
-{ ValueStack[ValueStack.Depth-2].typenode.Encode = main.RootStructure.DefaultEncode; ValueStack[ValueStack.Depth-2].typenode.Location = LocationStack[LocationStack.Depth-4]; CurrentSemanticValue.typenode = ValueStack[ValueStack.Depth-2].typenode; }
+{ ValueStack[ValueStack.Depth-2].typenode.Encode = main.RootStructure != null ? main.RootStructure.DefaultEncode : Encodings.ASCII; ValueStack[ValueStack.Depth-2].typenode.Location = LocationStack[LocationStack.Depth-4]; CurrentSemanticValue.typenode = ValueStack[ValueStack.Depth-2].typenode; }
 	    break;
 	  case 46: // type -> CHAR, "(", stringtype, ":", encodings, ")"
 { ValueStack[ValueStack.Depth-4].typenode.Encode = ValueStack[ValueStack.Depth-2].encode; ValueStack[ValueStack.Depth-4].typenode.Location = LocationStack[LocationStack.Depth-6]; CurrentSemanticValue.typenode = ValueStack[ValueStack.Depth-4].typenode; }

@@ -354,11 +354,11 @@ namespace SxBinary
 		/// </summary>
 		internal SBItem CreateSBItem(string name, TypeNode node, IBValue arrayCount = null)
 		{
-			if (node.Type < SBItem.Types.Int8)
+			if (node.Type < SBItem.Types.Bits8)
 			{//配列
 				return new SBItem(name, node.Type, LastItem, arrayCount);
 			}
-			else if (node.Type < SBItem.Types.Fix8_0)
+			else if (node.Type < SBItem.Types.String8)
 			{//変数
 				int size = SBItem.s_sizes[(int)node.Type] * 8;
 				if (node.BitCount > size)
@@ -371,23 +371,22 @@ namespace SxBinary
 				// byte and the new field starts at bit 0 of the next unit.
 				if (_currentStartBit + node.BitCount > size)
 				{
-					if ((LastItem.Type < SBItem.Types.Int8) || (LastItem.Type >= SBItem.Types.Fix8_0))
+					if ((LastItem.Type < SBItem.Types.Bits8) || (LastItem.Type >= SBItem.Types.String8))
 					{
 						throw new InvalidOperationException();
 					}
 					LastItem.Size = size / 8;
 					_currentStartBit = 0;
-					isNextItem = true;
 				}
 				SBItem item = new SBItem(name, node.Type, LastItem, _currentStartBit, node.BitCount, isNextItem);
 				_currentStartBit += node.BitCount;
 				return item;
 			}
-			else if (node.Type < SBItem.Types.String)
+			else if (node.Type < SBItem.Types.Structure)
 			{//文字列
 				return new SBItem(name, node.Type, LastItem, node.Encode, node.FixStringLength, arrayCount);
 			}
-			else if ((node.Type >= SBItem.Types.Function) && (node.Type <= SBItem.Types.FunctionArray))
+			else if ((node.Type >= SBItem.Types.Function) && (node.Type <= SBItem.Types.Script))
 			{//関数
 				return new SBItem(name, node.Type, node.Function, LastItem);
 			}
@@ -404,7 +403,7 @@ namespace SxBinary
 			{
 				return;
 			}
-			if ((item.Type >= SBItem.Types.Int8) && (item.Type < SBItem.Types.Fix8_0) && (_currentStartBit > 0))
+			if ((item.Type >= SBItem.Types.Bits8) && (item.Type < SBItem.Types.String8) && (_currentStartBit > 0))
 			{
 				item.Size = SBItem.s_sizes[(int)item.Type];
 			}

@@ -759,7 +759,7 @@ public class SBinaryWindow : IDisposable
             // match.
             var address = (int)selection.StartPos + 1;
             address = QuickSearch(_search, _cache, address);
-            if (address >= 0)
+            if (address >= 0 && address + size <= _size)
             {
                 return new Selection() { pos = address, endPos = (address + size) };
             }
@@ -798,7 +798,7 @@ public class SBinaryWindow : IDisposable
             while (true)
             {
                 address = QuickSearch(_search, _cache, address);
-                if (address < 0 || address == selection.pos)
+                if (address < 0 || address == selection.pos || address + size > _size)
                 {
                     break;
                 }

@@ -60,7 +60,7 @@ namespace SxBinary
 		/// </summary>
 		public TypeNode(SBItem.Types type)
 		{
-			if (type >= SBItem.Types.Fix8_0)
+			if (type >= SBItem.Types.String8)
 			{
 				throw new InvalidOperationException();
 			}
@@ -73,7 +73,7 @@ namespace SxBinary
 		/// </summary>
 		public TypeNode(SBItem.Types type, IBValue fixStringLength)
 		{
-			if ((type < SBItem.Types.Fix8_0) || (type >= SBItem.Types.String))
+			if ((type < SBItem.Types.String8) || (type >= SBItem.Types.Structure))
 			{
 				throw new InvalidOperationException();
 			}
@@ -87,7 +87,7 @@ namespace SxBinary
 		/// </summary>
 		public TypeNode(SBItem.Types type, int bitCount)
 		{
-			if ((type < SBItem.Types.Int8) || (type >= SBItem.Types.Fix8_0))
+			if ((type < SBItem.Types.Bits8) || (type >= SBItem.Types.String8))
 			{
 				throw new InvalidOperationException();
 			}
