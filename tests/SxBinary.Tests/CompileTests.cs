@@ -1,0 +1,35 @@
+using SxBinary;
+
+namespace SxBinary.Tests;
+
+public class CompileTests
+{
+    // Only typedefs: a struct builds an SBStructure, whose constructor reads MainWindow and so loads WPF.
+    [Fact]
+    public void SyntaxErrorIsReportedWithFileAndLine()
+    {
+        string path = Path.Combine(Path.GetTempPath(), "sxb_def_" + Guid.NewGuid().ToString("N"));
+        File.WriteAllLines(path, new[]
+        {
+            "// types",
+            "typedef int32 count_t;",
+            "typedef count_t other;",
+            "typedef string(head8) name8; typedef string(fix(2 * (3 + 1)) : UTF8) name_t;",
+            "/* a comment",
+            "   over lines */",
+            "  other x;",
+        });
+        try
+        {
+            var structures = new SBStructures();
+            Assert.Equal(2, structures.CompileStructureCode(path));
+            var errors = structures.Notifies.ErrorList;
+            Assert.All(errors, e => Assert.Equal((path.Replace('\\', '/'), 7, 3), (e.Path, e.StartLine, e.StartColumn)));
+            Assert.Equal("Syntax error, unexpected TYPE", errors[0].message);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+}
