@@ -1,5 +1,7 @@
 using cssys;
-using CsCalcLib;
+
+// The calculator keeps process-wide state (functions, SDate.Location): run the tests one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace CsCalcLib.Tests;
 
@@ -11,6 +13,30 @@ public class DateTests
     {
         _calc.Calculate(expression);
         return _calc.ResultString ?? _calc.Error;
+    }
+
+    // Date literals: '@' or '#' directly before digits, h:m[:s], y/m/d[_h:m[:s]]; "1/5" stays a division.
+    [Theory]
+    [InlineData("2024/1/5_10:30", "Date:2024/1/5_10:30")]
+    [InlineData("@5+@1/2-@10:30", "Date:@5 Operation:+ Date:@1/2 Operation:- Date:@10:30")]
+    [InlineData("#1/5 @5_10:30 10:30:15", "Date:#1/5 Date:@5_10:30 Date:10:30:15")]
+    [InlineData("1/5 @ 5 # 5_x", "Value:1 Operation:/ Value:5 Other:@ Value:5 Other:# Value:5 Id:_x")]
+    public void Scanner_DateTokens(string expression, string expected)
+    {
+        Assert.Equal(expected, string.Join(" ", _calc.SeparateToken(expression)));
+    }
+
+    [Fact]
+    public void Calculate_DateLiteral()
+    {
+        Assert.Equal(new DateTime(2024, 1, 5, 10, 30, 0), _calc.Calculate("2024/1/5_10:30"));
+    }
+
+    [Fact]
+    public void ImpossibleDate_IsAnError()
+    {
+        Assert.Null(_calc.Calculate("2024/13/40"));
+        Assert.Equal("A date value convert error.", _calc.Error);
     }
 
     [Fact]

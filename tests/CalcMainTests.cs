@@ -1,10 +1,5 @@
-using CsCalcLib;
-
-// The calculator keeps process-wide state (functions, SDate.Location): run the tests one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
-namespace CsCalcLib.Tests;
-
+// The jobs of both calculators, CsCalcNoDateLib and CsCalcLib: each test project compiles this file with its
+// calculator's namespace as a global using.
 public static class TestFunctions
 {
     public static decimal twice(decimal x) => x * 2;
@@ -12,6 +7,7 @@ public static class TestFunctions
     public static long __answer() => 42;
 }
 
+// Functions live in a process-wide registry, so all tests stay in this one class (run one at a time).
 public class CalcMainTests
 {
     static CalcMainTests()
@@ -132,7 +128,7 @@ public class CalcMainTests
     {
         var tokens = _calc.SeparateToken("1+foo(2)");
         Assert.Equal("Value:1 Operation:+ Id:foo Other:( Value:2 Other:)", string.Join(" ", tokens));
-        Assert.Equal("3:+", tokens[1].ToSerialString());
+        Assert.Equal((int)CalcMain.TokenType.Operation + ":+", tokens[1].ToSerialString());
         Assert.Equal(tokens[1], new CalcMain.Token(tokens[1].ToSerialString()));
     }
 
@@ -147,23 +143,6 @@ public class CalcMainTests
         Assert.Equal(expected, string.Join(" ", _calc.SeparateToken(expression)));
     }
 
-    // Date literals: '@' or '#' directly before digits, h:m[:s], y/m/d[_h:m[:s]]; "1/5" stays a division.
-    [Theory]
-    [InlineData("2024/1/5_10:30", "Date:2024/1/5_10:30")]
-    [InlineData("@5+@1/2-@10:30", "Date:@5 Operation:+ Date:@1/2 Operation:- Date:@10:30")]
-    [InlineData("#1/5 @5_10:30 10:30:15", "Date:#1/5 Date:@5_10:30 Date:10:30:15")]
-    [InlineData("1/5 @ 5 # 5_x", "Value:1 Operation:/ Value:5 Other:@ Value:5 Other:# Value:5 Id:_x")]
-    public void Scanner_DateTokens(string expression, string expected)
-    {
-        Assert.Equal(expected, string.Join(" ", _calc.SeparateToken(expression)));
-    }
-
-    [Fact]
-    public void Calculate_DateLiteral()
-    {
-        Assert.Equal(new DateTime(2024, 1, 5, 10, 30, 0), _calc.Calculate("2024/1/5_10:30"));
-    }
-
     [Theory]
     [InlineData("1/0", "Devid by zero.")]
     [InlineData("1%0", "Devid by zero.")]
@@ -173,7 +152,6 @@ public class CalcMainTests
     [InlineData("foo", "No variable named 'foo' is found.")]
     [InlineData("foo(1)", "No function named 'foo' is found.")]
     [InlineData("3 miles", "No function named '_miles' is found.")]
-    [InlineData("2024/13/40", "A date value convert error.")]
     public void Errors(string expression, string error)
     {
         Assert.Null(_calc.Calculate(expression));
