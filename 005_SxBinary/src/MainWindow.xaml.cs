@@ -948,6 +948,7 @@ namespace SxBinary
             DocumentContent document = _documents[index];
             if (document.IsUpdated)
             {
+                _tab.SelectedIndex = index;
                 var dialog = new SaveConfirmDialog(document.Path);
                 bool? result = dialog.ShowDialog();
                 // Cancel aborts the close even if a result was returned. Answering no closes

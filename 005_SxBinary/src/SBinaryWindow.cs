@@ -1054,8 +1054,8 @@ public class SBinaryWindow : IDisposable
     }
 
     /// <summary>
-    /// Quick Search (Sunday). The shift is taken from the byte just past the current window, which
-    /// is why the loop bound is strict.
+    /// Quick Search (Sunday). The shift is taken from the byte just past the current window; the
+    /// last window has none, so a miss there ends the search.
     /// </summary>
     private int QuickSearch(byte[] p, byte[] t, int offset = 0)
     {
@@ -1079,7 +1079,7 @@ public class SBinaryWindow : IDisposable
             table[p[i]] = p_length - i;
         }
 
-        for (i = offset; i < t_length - p_length; i += table[t[i + p_length]])
+        for (i = offset; i <= t_length - p_length; i += i < t_length - p_length ? table[t[i + p_length]] : 1)
         {
             int j;
             for (j = 0; j < p_length && p[j] == t[i + j]; j++)
