@@ -569,7 +569,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		if(sv == null)
 		{
         		main.Notifies.OutError(LocationStack[LocationStack.Depth-5],"No script function named '"+ValueStack[ValueStack.Depth-3].str+"' are found.");
-			yyerrok();
+			YYAbort();
 		}
 		SBItem item = new SBItem("_",SBItem.Types.Script,sv,main.LastItem);
 		item.Location = LocationStack[LocationStack.Depth-5];
@@ -624,7 +624,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		if(sv == null)
 		{
         		main.Notifies.OutError(LocationStack[LocationStack.Depth-4],"No script function named '"+ValueStack[ValueStack.Depth-2].str+"' are found.");
-			yyerrok();
+			YYAbort();
 		}
 		CurrentSemanticValue.typenode = new TypeNode(SBItem.Types.Function,sv);
 		CurrentSemanticValue.typenode.Location = LocationStack[LocationStack.Depth-4];
@@ -677,14 +677,14 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		{
         		main.Notifies.OutError(LocationStack[LocationStack.Depth-1],"No variables named '"+ValueStack[ValueStack.Depth-1].str+"' are found.");
         		main.DeleteRoot();
-        		yyerrok();
+        		YYAbort();
 		}
 		CurrentSemanticValue.expr = main.Current.SearchItem(ValueStack[ValueStack.Depth-1].str);
 		if(CurrentSemanticValue.expr == null)
 		{
         		main.Notifies.OutError(LocationStack[LocationStack.Depth-1],"No variables named '"+ValueStack[ValueStack.Depth-1].str+"' are found.");
         		main.DeleteRoot();
-        		yyerrok();
+        		YYAbort();
 		}
 	    }
 	    break;
@@ -696,7 +696,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 			CurrentSemanticValue.expr = null;
         		main.Notifies.OutError(LocationStack[LocationStack.Depth-4],"No variables named '"+ValueStack[ValueStack.Depth-2].str+"' are found.");
         		main.DeleteRoot();
-        		yyerrok();
+        		YYAbort();
 		}
 		else
 		{

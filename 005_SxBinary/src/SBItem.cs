@@ -833,7 +833,7 @@ namespace SxBinary
 						// A one-byte length prefix, so the length ranges from 0 to 255.
 						int length = bytes[0];
 						bytes = new byte[length];
-						if (address + length > _main.Window.Size)
+						if (address + sizeof(byte) + length > _main.Window.Size)
 						{
 							throw new SBErrorException(this, "The data is out of ranges.");
 						}
@@ -862,7 +862,7 @@ namespace SxBinary
 							throw new SBErrorException(this, $"The string length '{length}' is out of ranges.");
 						}
 						bytes = new byte[length];
-						if (address + length > _main.Window.Size)
+						if (address + sizeof(UInt16) + length > _main.Window.Size)
 						{
 							throw new SBErrorException(this, "The data is out of ranges.");
 						}
@@ -884,12 +884,12 @@ namespace SxBinary
 							bytes = Enumerable.Reverse(bytes).ToArray();
 						}
 						int length = (int)BitConverter.ToUInt32(bytes);
-						if (length < 0 || length >= _main.RootStructure.MaxStringLength)
+						if (length < 0 || length > _main.RootStructure.MaxStringLength)
 						{
 							throw new SBErrorException(this, $"The string length '{length}' is out of ranges.");
 						}
 						bytes = new byte[length];
-						if (address + length > _main.Window.Size)
+						if (address + sizeof(UInt32) + length > _main.Window.Size)
 						{
 							throw new SBErrorException(this, "The data is out of ranges.");
 						}

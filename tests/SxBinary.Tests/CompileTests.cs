@@ -32,4 +32,23 @@ public class CompileTests
             File.Delete(path);
         }
     }
+
+    // Outside a struct there is no member to name: the error is reported instead of a crash (rule 61).
+    [Fact]
+    public void NameOutsideAStructIsReported()
+    {
+        string path = Path.Combine(Path.GetTempPath(), "sxb_def_" + Guid.NewGuid().ToString("N"));
+        File.WriteAllLines(path, new[] { "typedef string(fix(n)) name_t;" });
+        try
+        {
+            var structures = new SBStructures();
+            Assert.Equal(1, structures.CompileStructureCode(path));
+            var e = structures.Notifies.ErrorList[0];
+            Assert.Equal((1, 20, "No variables named 'n' are found."), (e.StartLine, e.StartColumn, e.message));
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
 }
