@@ -554,7 +554,7 @@ namespace SxBinary
 
                             using (var sr = new StreamWriter(pipeClient))
                             {
-                                var args = _commandLineArgs[0];
+                                var args = Path.GetFullPath(_commandLineArgs[0]);
                                 sr.WriteLine(args);
                             }
                         }
@@ -1372,7 +1372,8 @@ namespace SxBinary
 
                     pipeServer.BeginWaitForConnection(result =>
                     {
-                        pipeServer.EndWaitForConnection(result);
+                        // Closing the pipe on exit ends a pending wait here with an exception.
+                        try { pipeServer.EndWaitForConnection(result); } catch (Exception) { return; }
 
                         using (var sr = new StreamReader(pipeServer))
                         {

@@ -107,6 +107,7 @@ namespace SxBinary
                 // Defaults are applied before reading. If a shorter file runs out of data and the
                 // catch stops the read, the fields not yet read keep their defaults.
                 ClearSettings();
+                ToolBarStates.Clear(); SearchHistory.Clear();
                 cssys.ByteBuffer buffer = new cssys.ByteBuffer(arr, 0);
                 try {
                     // The read order must match the write order in SaveSettings field for field.

@@ -4,14 +4,11 @@
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 
 namespace SSys;
 
 public class ControlAdorner : Adorner
 {
-    private static readonly Duration FadeDuration = new Duration(TimeSpan.FromMilliseconds(200));
-
     private readonly bool _sizeToContent;
     private AdornerLayer _layer;
     private UIElement _content;
@@ -63,8 +60,8 @@ public class ControlAdorner : Adorner
     }
 
     /// <summary>
-    /// Shows the content, fading it in when animate is true. The adorner joins the adorned element's
-    /// adorner layer the first time it is shown.
+    /// Shows the content. The adorner joins the adorned element's adorner layer the first time it is
+    /// shown. Every caller passes false or nothing for the flag.
     /// </summary>
     public void Show(bool animate = false)
     {
@@ -76,27 +73,13 @@ public class ControlAdorner : Adorner
             _layer.Add(this);
         }
         Visibility = Visibility.Visible;
-        BeginAnimation(OpacityProperty, animate ? new DoubleAnimation(0, 1, FadeDuration) : null);
     }
 
     /// <summary>
-    /// Hides the content, fading it out first when animate is true.
+    /// Hides the content. Every caller passes false or nothing for the flag.
     /// </summary>
     public void Hide(bool animate = false)
     {
-        if (animate && Visibility == Visibility.Visible)
-        {
-            var fade = new DoubleAnimation(0, FadeDuration);
-            fade.Completed += (s, e) =>
-            {
-                // A Show during the fade replaced this animation; the adorner then stays visible.
-                if (Opacity == 0)
-                    Visibility = Visibility.Collapsed;
-            };
-            BeginAnimation(OpacityProperty, fade);
-            return;
-        }
-        BeginAnimation(OpacityProperty, null);
         Visibility = Visibility.Collapsed;
     }
 
