@@ -2349,6 +2349,7 @@ namespace SxBinary
             // The index is taken before loading, because the callback rebuilds this tab's header
             // in place.
             var index = _documentsHash[path];
+            _tab.SelectedIndex = index;
 
             _edit.Load(path, () =>
             {

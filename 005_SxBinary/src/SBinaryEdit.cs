@@ -958,7 +958,7 @@ public class SBinaryEdit : Control, IDisposable
         {
             selection.pos = address;
         }
-        SetSelection(selection, address);
+        SetSelection(selection, Math.Max(0, address));
     }
 
     /// <summary>

@@ -793,12 +793,12 @@ public class SBinaryWindow : IDisposable
             int size = _search.Length;
             int address2 = -1;
             int address = 0;
-            // Scans forward from 0, keeping the latest match. It stops at the match that starts at
+            // Scans forward from 0, keeping the latest match. It stops at the first match at or after
             // selection.pos, so the one kept lies before it.
             while (true)
             {
                 address = QuickSearch(_search, _cache, address);
-                if (address < 0 || address == selection.pos || address + size > _size)
+                if (address < 0 || address >= selection.pos || address + size > _size)
                 {
                     break;
                 }
@@ -813,8 +813,8 @@ public class SBinaryWindow : IDisposable
         else
         {
             int size = _search.Length;
-            // Windows step backward, overlapping by size - 1 bytes. The first window is clamped at
-            // 0, and the loop ends once the start goes negative.
+            // Windows step backward, overlapping by size - 1 bytes. The start is clamped at 0, and
+            // the loop ends after the window that starts there.
             long address3 = Math.Max(0, selection.StartPos - 1 - 262144);
             while (address3 >= 0)
             {
@@ -824,7 +824,7 @@ public class SBinaryWindow : IDisposable
                 while (true)
                 {
                     address = QuickSearch(_search, bytes.Bytes, address);
-                    if (address < 0 || address == selection.pos)
+                    if (address < 0 || address3 + address >= selection.pos)
                     {
                         break;
                     }
@@ -835,7 +835,8 @@ public class SBinaryWindow : IDisposable
                 {
                     return new Selection() { pos = address3 + address2, endPos = (address3 + address2 + size) };
                 }
-                address3 -= (262144 - size + 1);
+                if (address3 == 0) break;
+                address3 = Math.Max(0, address3 - (262144 - size + 1));
             }
         }
         return null;
