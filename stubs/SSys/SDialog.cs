@@ -1,6 +1,7 @@
 // Stands in for SSys.SDialog from the author's SSys library (not in the repository).
 // Written from its callers in 005_SxBinary: the base of its dialogs and tool windows (SettingsView,
 // OutputDialog, SaveConfirmDialog, SelectFileWindow, StructureWindow) and of SMessageBox and InputDialog.
+using System.Windows;
 using System.Windows.Input;
 
 namespace SSys;
@@ -12,6 +13,19 @@ public class SDialog : SWindow
     /// returns false.
     /// </summary>
     public bool DefaultReturnFalse { get; set; } = true;
+
+    /// <summary>
+    /// A modal dialog built in code: sized to its content, centred on the active window.
+    /// </summary>
+    protected void SetUpModal(string title)
+    {
+        Title = title;
+        SizeToContent = SizeToContent.WidthAndHeight;
+        ResizeMode = ResizeMode.NoResize;
+        ShowInTaskbar = false;
+        Owner = Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive);
+        WindowStartupLocation = Owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
+    }
 
     protected override void OnKeyDown(KeyEventArgs e)
     {
