@@ -1030,7 +1030,7 @@ namespace SxBinary
 				int i = 0;
 				for (; i < BlockBuffer; i++)
 				{
-					if (address + offset + i > _main.Window.Size)
+					if (address + offset + i >= _main.Window.Size)
 					{
 						throw new SBErrorException(this, "The data is out of ranges.");
 					}
