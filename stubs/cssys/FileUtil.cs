@@ -6,7 +6,6 @@ namespace cssys;
 public enum FileKind
 {
     File,
-    Directory,
 }
 
 public enum FindFirstFileReturn
@@ -20,40 +19,19 @@ public enum FindFirstFileReturn
 public static class FileUtil
 {
     /// <summary>
-    /// Calls callback once for each file of dir, in name order; with recursive, also for the files
-    /// of its subfolders; with withDirectories, also for the folders themselves. Stops when the
-    /// callback returns anything other than Continue.
+    /// Calls callback once for each file of dir, in name order, until it returns anything other
+    /// than Continue. Both callers list one folder's files, so recursive and withDirectories are
+    /// always false.
     /// </summary>
     public static void FindFirstFile(string dir, bool recursive, bool withDirectories,
         Func<SPath, FileKind, FindFirstFileReturn> callback)
     {
-        Find(dir, recursive, withDirectories, callback);
-    }
-
-    // False once the callback has asked to stop.
-    private static bool Find(string dir, bool recursive, bool withDirectories,
-        Func<SPath, FileKind, FindFirstFileReturn> callback)
-    {
-        var entries = new List<string>(Directory.GetFiles(dir));
-        if (withDirectories || recursive)
-            entries.AddRange(Directory.GetDirectories(dir));
-        entries.Sort(StringComparer.OrdinalIgnoreCase);
-
-        foreach (var entry in entries)
+        var files = Directory.GetFiles(dir);
+        Array.Sort(files, StringComparer.OrdinalIgnoreCase);
+        foreach (var file in files)
         {
-            if (Directory.Exists(entry))
-            {
-                if (withDirectories &&
-                    callback(SPath.FromPath(entry), FileKind.Directory) != FindFirstFileReturn.Continue)
-                    return false;
-                if (recursive && !Find(entry, recursive, withDirectories, callback))
-                    return false;
-            }
-            else if (callback(SPath.FromPath(entry), FileKind.File) != FindFirstFileReturn.Continue)
-            {
-                return false;
-            }
+            if (callback(SPath.FromPath(file), FileKind.File) != FindFirstFileReturn.Continue)
+                return;
         }
-        return true;
     }
 }

@@ -23,7 +23,7 @@ public class SPath
     /// <summary>
     /// The absolute path with '/' as the separator.
     /// </summary>
-    public string SlashedFullPath => FullPath.Replace('\\', '/');
+    public string SlashedFullPath => FullPath.ToSlash();
 
     /// <summary>
     /// The extension with its dot; "" when there is none.

@@ -4,18 +4,15 @@ namespace scbscript;
 
 public class OutputDelegateManager
 {
-    private readonly List<Action<string>> _notify = new();
-    private readonly List<Action<string>> _warning = new();
     private readonly List<Action<string>> _error = new();
 
+    // No script runs, so nothing is ever noticed or warned of.
     public void AddNotifyDelegate(Action<string> d)
     {
-        _notify.Add(d);
     }
 
     public void AddWarningDelegate(Action<string> d)
     {
-        _warning.Add(d);
     }
 
     public void AddErrorDelegate(Action<string> d)
