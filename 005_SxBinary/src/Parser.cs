@@ -322,6 +322,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 	    break;
 	  case 11: // Anon@1 -> /* empty */
 {
+		main.CloseLastBits();
 		SBStructure st = new SBStructure(main.Current,LocationStack[LocationStack.Depth-2].FilePath);
 		st.Location = LocationStack[LocationStack.Depth-2];
 		if(st.CompileScript() > 0)
@@ -690,6 +691,12 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 	    break;
 	  case 62: // val -> SIZEOF, "(", IDENTIFIER, ")"
 {
+		if(main.Current == null)
+		{
+        		main.Notifies.OutError(LocationStack[LocationStack.Depth-4],"No variables named '"+ValueStack[ValueStack.Depth-2].str+"' are found.");
+        		main.DeleteRoot();
+        		YYAbort();
+		}
 		SBItem sitem = main.Current.SearchItem(ValueStack[ValueStack.Depth-2].str);
 		if(sitem == null)
 		{

@@ -114,7 +114,15 @@ namespace SxBinary
 				{
 					_column++;
 				}
-				yylval.v = long.Parse(text.Substring(start, _column - start));
+				string digits = text.Substring(start, _column - start);
+				long value;
+				if (!long.TryParse(digits, out value))
+				{
+					// Reported like a parser error; the token goes on as 0 so that the parse ends normally.
+					yylloc = new LexLocation(Parser.FilePath, _line + 1, start + 1, _line + 1, _column);
+					yyerror("The number '{0}' is too large.", digits);
+				}
+				yylval.v = value;
 				token = Tokens.VALUE;
 			}
 			else

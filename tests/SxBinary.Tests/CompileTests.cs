@@ -33,18 +33,22 @@ public class CompileTests
         }
     }
 
-    // Outside a struct there is no member to name: the error is reported instead of a crash (rule 61).
-    [Fact]
-    public void NameOutsideAStructIsReported()
+    // Outside a struct there is no member to name (rules 61 and 62), and a number too large for a long
+    // is reported by the scanner: each is counted as an error instead of a crash.
+    [Theory]
+    [InlineData("typedef string(fix(n)) name_t;", "No variables named 'n' are found.")]
+    [InlineData("typedef string(fix(sizeof(n))) name_t;", "No variables named 'n' are found.")]
+    [InlineData("typedef string(fix(99999999999999999999)) name_t;", "The number '99999999999999999999' is too large.")]
+    public void DefinitionErrorIsReported(string definition, string message)
     {
         string path = Path.Combine(Path.GetTempPath(), "sxb_def_" + Guid.NewGuid().ToString("N"));
-        File.WriteAllLines(path, new[] { "typedef string(fix(n)) name_t;" });
+        File.WriteAllLines(path, new[] { definition });
         try
         {
             var structures = new SBStructures();
             Assert.Equal(1, structures.CompileStructureCode(path));
             var e = structures.Notifies.ErrorList[0];
-            Assert.Equal((1, 20, "No variables named 'n' are found."), (e.StartLine, e.StartColumn, e.message));
+            Assert.Equal((1, 20, message), (e.StartLine, e.StartColumn, e.message));
         }
         finally
         {
