@@ -955,7 +955,13 @@ namespace SxBinary
                 // without saving.
                 if (dialog.IsCacncel) return;
 
-                if (result == true)
+                if (result == true && Path.GetFileNameWithoutExtension(document.Path).StartsWith("NewBinary"))
+                {
+                    // 新規ファイルは名前を付けて保存、キャンセルされたらタブを残す
+                    ToolbarBtn_Click(_saveasbtn, null);
+                    if (document.IsUpdated) return;
+                }
+                else if (result == true)
                 {
                     if (_settings.BackupWhenSaving)
                     {

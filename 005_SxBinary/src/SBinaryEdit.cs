@@ -64,6 +64,7 @@ public class SBinaryEdit : Control, IDisposable
     private int _nibble;
     private long _markAddress;
     private long _markLength;
+    private long _pressAddress;
     private byte[] _search;
     private SBinaryCommapreTo _compareTo;
     // The last pair given, kept while compare mode is off for another document, so that a reload
@@ -906,7 +907,8 @@ public class SBinaryEdit : Control, IDisposable
             Press(MainWindow.Self._markbtn);
             return;
         }
-        MoveCaret(HitTest(e.GetPosition(this), false), Keyboard.Modifiers.HasFlag(ModifierKeys.Shift));
+        _pressAddress = HitTest(e.GetPosition(this), false);
+        MoveCaret(_pressAddress, Keyboard.Modifiers.HasFlag(ModifierKeys.Shift));
         CaptureMouse();
     }
 
@@ -914,7 +916,9 @@ public class SBinaryEdit : Control, IDisposable
     {
         if (IsMouseCaptured && e.LeftButton == MouseButtonState.Pressed)
         {
-            long address = HitTest(e.GetPosition(this), true);
+            Point point = e.GetPosition(this);
+            // Over the byte where the button went down, the caret stays where the click put it.
+            long address = HitTest(point, false) == _pressAddress ? _pressAddress : HitTest(point, true);
             if (address != _view.Selection.endPos)
             {
                 MoveCaret(address, true);

@@ -813,9 +813,10 @@ public class SBinaryWindow : IDisposable
         else
         {
             int size = _search.Length;
-            // Windows step backward, overlapping by size - 1 bytes. The start is clamped at 0, and
-            // the loop ends after the window that starts there.
-            long address3 = Math.Max(0, selection.StartPos - 1 - 262144);
+            // The first window ends size - 1 bytes after the caret, so it holds every match that
+            // starts before it. Windows step backward, overlapping by size - 1 bytes. The start is
+            // clamped at 0, and the loop ends after the window that starts there.
+            long address3 = Math.Max(0, selection.StartPos + size - 1 - 262144);
             while (address3 >= 0)
             {
                 var bytes = GetBytes(address3, 262144);
