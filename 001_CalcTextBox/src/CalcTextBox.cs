@@ -33,6 +33,7 @@ namespace CalcTextBox
         public CalcTextBox()
         {
             Loaded += OnLoaded;
+            Unloaded += (s, e) => _timer?.Dispose();
             Validation += OnValidation;
         }
 
@@ -94,12 +95,12 @@ namespace CalcTextBox
             // The callback runs every 100 ms on a thread-pool thread, so AutoHideTimer counts
             // ticks: the default 15 hides the popup after about 1.5 s. The hide is sent to the UI
             // thread because the adorner is a UI element.
+            _timer?.Dispose();
             _timer = new Timer(f =>
             {
                 if(_timerCount > 0)
                 {
-                    _timerCount--;
-                    if (_timerCount == 0)
+                    if (Interlocked.Decrement(ref _timerCount) == 0)
                     {
                         STask.RunOnUIThread(() =>
                         {
@@ -248,29 +249,25 @@ namespace CalcTextBox
             if (_calcMain.Error != null)
             {
                 // When the calculator fails, the delegate gets a chance to accept the text. Here v
-                // is only a placeholder of 1. Null falls back to the calculator's error. An empty
-                // string accepts the text but leaves _value and the popup as they were. Any other
-                // string clears the result and becomes the error.
+                // is only a placeholder of 1. An empty string accepts the text but leaves _value and
+                // the popup as they were. Otherwise the result is cleared, and the delegate's string,
+                // or the calculator's error when it gives null, becomes the error.
+                string s = null;
                 if (CalcValidation != null)
                 {
                     decimal v = 1;
-                    var s = CalcValidation(this, text, ref v);
-                    if (s != null)
-                    {
-                        if (s.Length == 0)
-                            return null;
-                        _adorner.Hide(false);
-                        _result.Text = _value = "";
-                        if (_isValid)
-                        {
-                            _isValid = false;
-                            if (ChangedValidation != null) ChangedValidation(this, _isValid);
-                        }
-                        return s;
-                    }
+                    s = CalcValidation(this, text, ref v);
+                    if (s != null && s.Length == 0)
+                        return null;
                 }
-
-                return _calcMain.Error;
+                _adorner.Hide(false);
+                _result.Text = _value = "";
+                if (_isValid)
+                {
+                    _isValid = false;
+                    if (ChangedValidation != null) ChangedValidation(this, _isValid);
+                }
+                return s ?? _calcMain.Error;
             }
 
             switch (InputType)
