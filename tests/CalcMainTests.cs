@@ -5,6 +5,8 @@ public static class TestFunctions
     public static decimal twice(decimal x) => x * 2;
     public static decimal _km(decimal x) => x * 1000;
     public static long __answer() => 42;
+    public static decimal Half(decimal x) => x / 2;
+    public static long ticks(cssys.SDate d) => d.Ticks;
 }
 
 // Functions live in a process-wide registry, so all tests stay in this one class (run one at a time).
@@ -86,6 +88,8 @@ public class CalcMainTests
     [InlineData("3 km", 3000)]
     [InlineData("3 _km", 3000)]
     [InlineData("answer", 42)]
+    [InlineData("Half(8)", 4)]
+    [InlineData("ticks(5)", 5)]
     public void Functions(string expression, int expected)
     {
         Assert.Equal(expected, Calc(expression));
@@ -130,6 +134,8 @@ public class CalcMainTests
         Assert.Equal("Value:1 Operation:+ Id:foo Other:( Value:2 Other:)", string.Join(" ", tokens));
         Assert.Equal((int)CalcMain.TokenType.Operation + ":+", tokens[1].ToSerialString());
         Assert.Equal(tokens[1], new CalcMain.Token(tokens[1].ToSerialString()));
+        foreach (var token in _calc.SeparateToken("10:30"))
+            Assert.Equal(token, new CalcMain.Token(token.ToSerialString()));
     }
 
     [Theory]

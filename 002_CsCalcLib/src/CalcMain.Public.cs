@@ -132,7 +132,7 @@ namespace CsCalcLib
     {
       // Materialised with ToList so removing entries does not invalidate the enumeration over the
       // dictionary.
-      var ids = _variables.Where(v => v.Value.IsSetByProgram == false).Select(v => v.Key);
+      var ids = _variables.Where(v => v.Value.IsSetByProgram == false).Select(v => v.Key).ToList();
       foreach(string s in ids)
         _variables.Remove(s);
     }

@@ -5,7 +5,7 @@ namespace CsCalcLib
   public partial class CalcMain
   {
     // about result value type
-    public Types ResultType => Result.Type;
+    public Types? ResultType => Result?.Type;
 
     // about result value
     public long? ResultLong => Result?.Long;

@@ -145,12 +145,11 @@ namespace CsCalcLib
         this.token = token;
       }
       /// <summary>
-      /// Expects "type:token" as written by ToSerialString; a token containing ':' is cut at the
-      /// first colon.
+      /// Expects "type:token" as written by ToSerialString; the token is all after the first colon.
       /// </summary>
       public Token(string serialString)
       {
-        string[] sa = serialString.Split(':');
+        string[] sa = serialString.Split(':', 2);
         this.type = (TokenType)int.Parse(sa[0]);
         this.token = sa[1];
       }

@@ -2,8 +2,7 @@ namespace CsCalcLibTest
 {
 	//
 	// 概要:
-	//     Functions every calculator has; CalcMain registers this class once per process. Names are
-	//     lower-case so that GetFunction, which lower-cases the name it looks for, finds them.
+	//     Functions every calculator has; CalcMain registers this class once per process.
 	public static class DefaultGlobalFunctions
 	{
 		/// <summary>

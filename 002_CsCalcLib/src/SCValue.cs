@@ -9,7 +9,7 @@ namespace CsCalcLib
 	public class SCValue
 	{
 		/// <summary>
-		/// Only Decimal and Date are set; long and double values rely on the default _type.
+		/// Long and double values are held as Decimal.
 		/// </summary>
 		private CalcMain.Types _type;
 		private object _value;
@@ -36,11 +36,13 @@ namespace CsCalcLib
 				}
 				else if (value is long)
 				{
+					_type = CalcMain.Types.Decimal;
 					_value = (decimal)(long)value;
 				}
 				else if (value is double)
 				{
 					// A double outside decimal's range makes this cast throw OverflowException.
+					_type = CalcMain.Types.Decimal;
 					_value = Rounding((decimal)(double)value);
 				}
 				else if (value is DateTime)
@@ -302,7 +304,7 @@ namespace CsCalcLib
 		protected void SetDateFromString(string dateString)
 		{
 			// '_', space or tab separates the date from the time, as in "2024/1/5 10:30".
-			var parts = dateString.Split(['_', ' ', '\t']);
+			var parts = dateString.Split(['_', ' ', '\t'], StringSplitOptions.RemoveEmptyEntries);
 			var now = DateTime.Now;
 			var year = 0;
 			var month = 0;

@@ -94,14 +94,13 @@ namespace CsCalcLib
 		/// <param name="argumentCount">引数の数</param>
 		public static Function? GetFunction(string name, int argumentCount)
 		{
-			// The lookup name is lowered but stored names are not, so a function whose stored name
-			// has upper-case letters is never found here.
+			// Both the lookup name and the stored names are lowered, so the match ignores case.
 			name = name.ToLower();
 			foreach (var f in _functions)
 			{
 				// A callback (count -1) matches any argument count, and the first match in list
 				// order wins, so registration order decides between same-named entries.
-				if (f.Name == name && (f.ArgumentCount >= 0 && f.ArgumentCount == argumentCount || f.ArgumentCount < 0))
+				if (f.Name?.ToLower() == name && (f.ArgumentCount >= 0 && f.ArgumentCount == argumentCount || f.ArgumentCount < 0))
 					return f;
 			}
 			return null;

@@ -33,6 +33,14 @@ public class DateTests
     }
 
     [Fact]
+    public void NumberStoredOverDate_IsNumber()
+    {
+        var value = new SCValue(new DateTime(2024, 1, 5));
+        value.Value = 5L;
+        Assert.Equal(5m, value.Decimal);
+    }
+
+    [Fact]
     public void ImpossibleDate_IsAnError()
     {
         Assert.Null(_calc.Calculate("2024/13/40"));

@@ -25,11 +25,11 @@ namespace CsCalcNoDateLib
 
             /// <summary>
             /// This is the reverse of ToSerialString: the numeric TokenType, then ":", then the
-            /// text. Only the part between the first and second colon is read back as the text.
+            /// text. Everything after the first colon is read back as the text.
             /// </summary>
             public Token(string serialString)
             {
-                var strs = serialString.Split(':');
+                var strs = serialString.Split(':', 2);
                 this.type = (TokenType)Int32.Parse(strs[0]);
                 this.token = strs[1];
             }
@@ -256,7 +256,7 @@ namespace CsCalcNoDateLib
 
         public void RemoveAllVariablesByAssigned()
         {
-            foreach (var key in from v in _variables where v.Value.IsSetByProgram == false select v.Key)
+            foreach (var key in (from v in _variables where v.Value.IsSetByProgram == false select v.Key).ToList())
             {
                 _variables.Remove(key);
             }
@@ -444,12 +444,12 @@ namespace CsCalcNoDateLib
             Decimal,
         }
 
-        public Types ResultType
+        public Types? ResultType
         {
             get
             {
-                // This throws if no successful calculation has set Result.
-                return Result.Type;
+                // Null if no successful calculation has set Result.
+                return Result?.Type;
             }
         }
 

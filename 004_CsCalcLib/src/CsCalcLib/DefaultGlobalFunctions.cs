@@ -1,7 +1,6 @@
 namespace CsCalcLibTest;
 /// <summary>
-/// Functions every calculator has; CalcMain registers this class once per process. Names are lower-case
-/// so that GetFunction, which lower-cases the name it looks for, finds them.
+/// Functions every calculator has; CalcMain registers this class once per process.
 /// </summary>
 public static class DefaultGlobalFunctions
 {

@@ -117,7 +117,11 @@ public static class SystemFunctions
                 case Types.Decimal:
                     return ( decimal )value.Decimal;
 #pragma warning restore IDE0004
-                // Date and DateTime arguments are not converted and arrive as null.
+                // Date and DateTime arguments read the number as ticks.
+                case Types.Date:
+                    return new SDate( value.Long );
+                case Types.DateTime:
+                    return new DateTime( value.Long );
                 default:
                     return null!;
             }
@@ -277,15 +281,15 @@ public static class SystemFunctions
             _functions[ ie ] = new Function( name , function );
     }
     /// <summary>
-    /// The name is lowercased before matching, so only entries stored under lowercase names can be
-    /// found; the first match in list order wins.
+    /// The name and the stored names are lowercased before matching, so case is ignored; the first
+    /// match in list order wins.
     /// </summary>
     public static Function GetFunction( string name , int argumentCount )
     {
         name = name.ToLower();
         foreach ( var f in _functions )
         {
-            if ( f.Name == name )
+            if ( f.Name?.ToLower() == name )
             {
                 // A callback matches any argument count.
                 if ( (f.ArgumentCount >= 0 && f.ArgumentCount == argumentCount ) || f.ArgumentCount < 0 )
