@@ -83,6 +83,7 @@ public class SBinaryWindow : IDisposable
         _onMemory = true;
         _cache = new byte[0];
         _size = 0;
+        _reserve = 0;
     }
 
     public bool LoadBinary(string path)
@@ -225,7 +226,13 @@ public class SBinaryWindow : IDisposable
                 _nodes = new List<Node>();
                 string path = TemporaryFile;
                 SFiles.WriteBinaryFile(path, _cache, 0, (int)_size);
-                SplitFile(path, 0, false);
+                if (SplitFile(path, 0, false) < 0)
+                {
+                    // The data stays in memory as it was; the chunk folder is removed.
+                    Directory.Delete(_directory, true);
+                    _directory = null;
+                    throw new IOException();
+                }
                 File.Delete(path);
                 _onMemory = false;
                 // A null cache makes ReadCache load a fresh window.
@@ -364,7 +371,33 @@ public class SBinaryWindow : IDisposable
             // The combined file is split into chunks placed after the old node. The last new chunk
             // is then merged with its follower if they are small enough. Removing the old node
             // afterwards shifts the new chunks down to its index.
+            int count = _nodes.Count;
             index2 = SplitFile(path2, index + 1, false);
+            if (index2 < 0)
+            {
+                // The chunks split before the failure are dropped and a chunk extended in place
+                // is cut back, so the data and the history stay as before the insert.
+                while (_nodes.Count > count)
+                {
+                    File.Delete(_nodes[index + 1].Path);
+                    _nodes.RemoveAt(index + 1);
+                }
+                if (bAdd)
+                {
+                    using (var fs2 = new FileStream(path2, FileMode.Open, FileAccess.Write))
+                    {
+                        fs2.Position = offset;
+                        fs2.Write(riseBytes, 0, riseBytes.Length);
+                        fs2.SetLength(node.Size);
+                    }
+                }
+                else
+                {
+                    File.Delete(path2);
+                }
+                _histories.DeleteLastHistory();
+                throw new IOException();
+            }
             CocatnateNextBlock(index2 - 1);
             // When the chunk was extended in place, path2 is the node's own file, which the next
             // delete removes.
@@ -413,7 +446,13 @@ public class SBinaryWindow : IDisposable
                     _nodes = new List<Node>();
                     string path = TemporaryFile;
                     SFiles.WriteBinaryFile(path, _cache, 0, (int)_size);
-                    SplitFile(path, 0, false);
+                    if (SplitFile(path, 0, false) < 0)
+                    {
+                        // The data stays in memory as it was; the chunk folder is removed.
+                        Directory.Delete(_directory, true);
+                        _directory = null;
+                        throw new IOException();
+                    }
                     File.Delete(path);
                     _onMemory = false;
                     _cache = null;
