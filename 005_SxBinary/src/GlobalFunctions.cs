@@ -182,7 +182,7 @@ namespace SxBinary
 			int i = 0;
 			for (; i < BlockBuffer; i++)
 			{
-				if (address + offset + i > window.Size)
+				if (address + offset + i >= window.Size)
 					throw new SBErrorException(Syntax, "The data is out of ranges.");
 				if (offset + i > Structures.RootStructure.MaxStringLength)
 					throw new SBErrorException(Syntax, $"The string length '{offset + i}' is out of ranges.");

@@ -665,10 +665,10 @@ namespace SxBinary
             if (_documents.Count > 0)
             {
                 // Always closes index 0, because each successful close moves the remaining tabs
-                // down. A cancelled close leaves that document at index 0, so it is offered again
-                // on the next pass. Any document still open afterwards cancels the window close.
+                // down. A cancelled close leaves that document at index 0 and ends the loop. Any
+                // document still open afterwards cancels the window close.
                 int count = _documents.Count;
-                for (int i = 0; i < count; i++)
+                for (int i = 0; i < count && _documents.Count == count - i; i++)
                 {
                     // 終了
                     Tab_CloseTab(0);

@@ -9,9 +9,9 @@ using System.IO;
 namespace SxBinary
 {
 	/// <summary>
-	/// Collects the notices for one SBStructures owner. Each entry is stamped with that owner's
-	/// current file path at the moment it is reported, so the path in effect when a report is made
-	/// decides which file it is tagged with.
+	/// Collects the notices for one SBStructures owner. Each entry is stamped with the path given
+	/// to the report or else that owner's current file path at the moment it is reported, so the
+	/// path in effect when a report is made decides which file it is tagged with.
 	/// </summary>
 	public class Notifies
 	{
@@ -100,7 +100,9 @@ namespace SxBinary
 
 		public void OutWarn( string path, int line, string format, params object[] parameters )
 		{
-			OutWarn( line, -1, -1, -1, format, parameters );
+			string message = OldC.sprintf( format, parameters );
+			if ( Add( new Notify( NotifyType.Warning, path, message, line, -1 ) ) )
+				warningCount++;
 		}
 
 		public void OutWarn( int startLine, int startColumn, int endLine, int endColumn, string format, params object[] parameters )
@@ -129,7 +131,9 @@ namespace SxBinary
 
 		public void OutNotify( string path, int line, string format, params object[] parameters )
 		{
-			OutNotify( line, -1, -1, -1, format, parameters );
+			string message = OldC.sprintf( format, parameters );
+			if ( Add( new Notify( NotifyType.Notify, path, message, line, -1 ) ) )
+				notifyCount++;
 		}
 
 		public void OutNotify( int startLine, int startColumn, int endLine, int endColumn, string format, params object[] parameters )
@@ -257,7 +261,7 @@ namespace SxBinary
 					else if ( startLine > 0 && path == null )
 						rt = OldC.sprintf( "(%d) : %s : %s", startLine, type.ToString(), message );
 					else
-						rt = OldC.sprintf( "Error : %s", message );
+						rt = OldC.sprintf( "%s : %s", type.ToString(), message );
 					return rt;
 				}
 			}
@@ -268,24 +272,22 @@ namespace SxBinary
 				{
 					string rt;
 					// Same layout as Message, but the column is written as a start-end range and
-					// the path is made absolute against the current directory. GetFullPath writes
-					// the result back into the field.
+					// the path is made absolute against the current directory. The field keeps the
+					// path as reported, since the hash reads it.
 					if ( startLine > 0 && startColumn > 0 && path != null )
 					{
-						path = System.IO.Path.GetFullPath( path );
-						rt = OldC.sprintf( "'%s'(%d:%d-%d) : %s : %s", path, startLine, startColumn, endColumn, type.ToString(), message );
+						rt = OldC.sprintf( "'%s'(%d:%d-%d) : %s : %s", System.IO.Path.GetFullPath( path ), startLine, startColumn, endColumn, type.ToString(), message );
 					}
 					else if ( startLine > 0 && startColumn > 0 && path == null )
 						rt = OldC.sprintf( "(%d:%d-%d) : %s : %s", startLine, startColumn, endColumn, type.ToString(), message );
 					else if ( startLine > 0 && path != null )
 					{
-						path = System.IO.Path.GetFullPath( path );
-						rt = OldC.sprintf( "'%s'(%d) : %s : %s", path, startLine, type.ToString(), message );
+						rt = OldC.sprintf( "'%s'(%d) : %s : %s", System.IO.Path.GetFullPath( path ), startLine, type.ToString(), message );
 					}
 					else if ( startLine > 0 && path == null )
 						rt = OldC.sprintf( "(%d) : %s : %s", startLine, type.ToString(), message );
 					else
-						rt = OldC.sprintf( "Error : %s", message );
+						rt = OldC.sprintf( "%s : %s", type.ToString(), message );
 					return rt;
 				}
 			}

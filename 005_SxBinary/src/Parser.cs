@@ -394,7 +394,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 	    }
 	    break;
 	  case 20: // structctx -> structctx, structitem
-{}
+{ main.RootStructure.HasItems = true; }
 	    break;
 	  case 21: // structctx -> structctx, struct
 { main.LastItem = ValueStack[ValueStack.Depth-1].item; }

@@ -26,8 +26,10 @@ namespace SxBinary
 		/// コンストラクタ
 		/// </summary>
 		public SBErrorException(Exception e, SyntaxBase syntax, string format, params object[] args)
-			: this(syntax, format, args)
+			: base(null, e)
 		{
+			message = OldC.sprintf(format, args);
+			this.syntax = syntax;
 		}
 
 		/// <summary>

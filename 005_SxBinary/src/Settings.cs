@@ -208,7 +208,7 @@ namespace SxBinary
                 psInfo.UseShellExecute = false; //シェル機能を使用しない
                 // A failed launch shows an error dialog and is not rethrown.
                 try {
-                    Process p = Process.Start(psInfo);
+                    Process.Start(psInfo)?.Dispose();
                 } catch {
                     var dlg = SSys.SMessageBox.Error(MainWindow.GetStr(
                         "Unable to open by the text editor, check the settings of the text editor.",

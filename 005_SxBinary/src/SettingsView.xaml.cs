@@ -344,7 +344,7 @@ namespace SxBinary
                 if (dlg.ShowDialog() == true)
                 {
                     var outPath = dlg.FileName;
-                    System.Diagnostics.Process proc = new System.Diagnostics.Process();
+                    using System.Diagnostics.Process proc = new System.Diagnostics.Process();
                     string exepath = System.Reflection.Assembly.GetEntryAssembly().Location;
                     exepath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(exepath), "SettingsPacker.exe");
                     try
@@ -399,7 +399,7 @@ namespace SxBinary
                 if (dlg.ShowDialog() == true)
                 {
                     var inPath = dlg.FileName;
-                    System.Diagnostics.Process proc = new System.Diagnostics.Process();
+                    using System.Diagnostics.Process proc = new System.Diagnostics.Process();
                     string exepath = System.Reflection.Assembly.GetEntryAssembly().Location;
                     exepath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(exepath), "SettingsPacker.exe");
 

@@ -150,8 +150,8 @@ namespace SxBinary
 			}
 		}
 		/// <summary>
-		/// With no argument, this restarts from the first root node. Only nodes with children are
-		/// recorded, in the same pre-order that StartStructure events arrive in.
+		/// With no argument, this restarts from the first root node. Every structure node is
+		/// recorded, empty ones too, in the same pre-order that StartStructure events arrive in.
 		/// </summary>
 		private void GetExpanded(TreeItem item = null)
 		{
@@ -162,7 +162,7 @@ namespace SxBinary
 			    _expands.Clear();
 				item = Items[0];
 			}
-			if (item.Children.Count > 0)
+			if (item.ShowValue == Visibility.Collapsed)
 			{
 				_expands.Add(item.IsExpanded);
 				foreach (var child in item.Children)
