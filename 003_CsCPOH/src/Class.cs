@@ -43,6 +43,7 @@ namespace CsCPOH
 				&& parentType!=typeof(ProtocolClass)){
 				try {
 					FieldInfo fi = parentType.GetField(name);
+					if(fi==null)break;
 					fi.SetValue(this, obj);
 					return;
 				}catch(System.FieldAccessException){
@@ -51,21 +52,22 @@ namespace CsCPOH
 					continue;
 				}
 			}
-			// Reached when every level refused access, or when parentType was null or
-			// ProtocolClass on entry.
+			// Reached when every level refused access, when no public field has the name, or
+			// when parentType was null or ProtocolClass on entry.
 			_serializeManager.ThrowCannotWriteField();
 		}
 
 		
 		/// <summary>
-		/// Visits the concrete type first, then each base type up to but excluding ProtocolClass.
+		/// Visits the concrete type first, then each base type up to but excluding ProtocolClass,
+		/// writing the fields each declares.
 		/// </summary>
 		public void WriteObject()
 		{
 			for(Type klass=GetType(); 
 					klass!=null && klass!=typeof(ProtocolClass); 
 					klass=klass.BaseType){
-				FieldInfo[] fields = klass.GetFields();
+				FieldInfo[] fields = klass.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
 				foreach(FieldInfo field in fields){
 					WriteField(field);
 				}
@@ -245,9 +247,8 @@ namespace CsCPOH
 		
 		public Dictionary<string, string> GetHashString(string name)
 		{
-			// Every value is turned into a string with ToString, so a null value in the map
-			// throws.
-			return ((Dictionary<string, object>)GetObject(name)).ToDictionary((KeyValuePair<string, object> v)=> {return v.Key;}, (KeyValuePair<string, object> v)=> {return v.Value.ToString();});
+			// Every value is turned into a string with ToString, and a null value stays null.
+			return ((Dictionary<string, object>)GetObject(name))?.ToDictionary((KeyValuePair<string, object> v)=> {return v.Key;}, (KeyValuePair<string, object> v)=> {return v.Value?.ToString();});
 		}
 
 		
@@ -636,8 +637,8 @@ namespace CsCPOH
 			if(hash==null){
 				return null;
 			}
-			// Values are converted with ToString, so a null entry inside the map throws.
-			return hash.ToDictionary(i=>i.Key, i=>i.Value.ToString());
+			// Values are converted with ToString, and a null entry stays null.
+			return hash.ToDictionary(i=>i.Key, i=>i.Value?.ToString());
 		}
 
 		

@@ -89,7 +89,7 @@ public class SSerializeProtocolManager
 
     public static void AddAllProtocolClasses(Assembly assembly)
     {
-        foreach (Type type in assembly.GetTypes().Where(type => IsInheritProtocolClass(type)).ToList()) {
+        foreach (Type type in assembly.GetTypes().Where(type => IsInheritProtocolClass(type) && !type.IsAbstract).ToList()) {
             AddClass(type);
         }
     }
@@ -302,6 +302,13 @@ public class SSerializeProtocolManager
                 }
                 for (int i = 0; i < uLen; i++) {
                     v = ((Array)obj).GetValue(i);
+                    if (IsNullable(type)) {
+                        // int?とlong?の要素はnullがあり得るので、要素ごとに型を書く
+                        _buffer.PutByte((byte)(v == null ? TYPE_NULL : uType));
+                        if (v == null) {
+                            continue;
+                        }
+                    }
                     WriteBasicTypeObject(uType, v);
                 }
             } else if (uType == TYPE_ARRAY) {
@@ -314,10 +321,11 @@ public class SSerializeProtocolManager
 
                 int sl = 0;
                 if (uLen > 0) {
-                    v = ((Array)obj).GetValue(0);
-                    sl = ((Array)(v!)).Length;
-                    _buffer.PutInt(sl);
                     for (int i = 0; i < uLen; i++) {
+                       // 行ごとに長さを書く
+                       v = ((Array)obj).GetValue(i);
+                       sl = ((Array)(v!)).Length;
+                       _buffer.PutInt(sl);
                        if (uType == TYPE_BYTE) {
                             Byte[] arrayByte = (Byte[])((Array)obj).GetValue(i);
                             _buffer.PutByteArray(arrayByte);
@@ -340,6 +348,12 @@ public class SSerializeProtocolManager
                             object objs = ((Array)obj).GetValue(i)!;
                             for (int n = 0; n < sl; n++) {
                                 v = ((Array)objs).GetValue(n);
+                                if (IsNullable(type)) {
+                                    _buffer.PutByte((byte)(v == null ? TYPE_NULL : uType));
+                                    if (v == null) {
+                                        continue;
+                                    }
+                                }
                                 WriteBasicTypeObject(uType, v);
                             }
                         }
@@ -475,7 +489,7 @@ public class SSerializeProtocolManager
             obj = Array.CreateInstance(GetTypeClass(uType), uLen);
             object? o;
             for (int i = 0; i < uLen; i++) {
-                o = ReadBasicTypeObject(uType);
+                o = ReadBasicTypeObject(uType == SSerializeProtocolManager.TYPE_LINT || uType == SSerializeProtocolManager.TYPE_LLONG ? _buffer.GetByte() : uType);
                 ((Array)obj).SetValue(o, i);
             }
         } else if (uType == SSerializeProtocolManager.TYPE_ARRAY) {
@@ -483,14 +497,15 @@ public class SSerializeProtocolManager
             uType = _buffer.GetByte();
             obj = Array.CreateInstance(GetTypeArrayClass(uType), uLen);
             if (uLen > 0) {
-                int sl = _buffer.GetInt();
                 if (uType == SSerializeProtocolManager.TYPE_BYTE) {
                     for (int i = 0; i < uLen; i++) {
+                        int sl = _buffer.GetInt();
                         object? o = _buffer.GetByteArray(sl);
                         ((Array)obj).SetValue(o, i);
                     }
                 } else if (uType == SSerializeProtocolManager.TYPE_OBJECT) {
                     for (int i = 0; i < uLen; i++) {
+                       int sl = _buffer.GetInt();
                        object? objs = Array.CreateInstance(GetTypeClass(uType), sl);
                         ((Array)obj).SetValue(objs, i);
 
@@ -502,11 +517,12 @@ public class SSerializeProtocolManager
                     }
                 } else {
                     for (int i = 0; i < uLen; i++) {
+                        int sl = _buffer.GetInt();
                         object? objs = Array.CreateInstance(GetTypeClass(uType), sl);
                         ((Array)obj).SetValue(objs, i);
 
                         for (int n = 0; n < sl; n++) {
-                            object? o = ReadBasicTypeObject(uType);
+                            object? o = ReadBasicTypeObject(uType == SSerializeProtocolManager.TYPE_LINT || uType == SSerializeProtocolManager.TYPE_LLONG ? _buffer.GetByte() : uType);
                             ((Array)objs).SetValue(o, n);
                         }
                     }
@@ -676,7 +692,7 @@ public class SSerializeProtocolManager
         string name = _buffer.GetString();
         if (_classes.ContainsKey(name)) {
             Type type = _classes[name];
-            return ((IProtocolBase)_classObjects[type]).NewObject();
+            return ((IProtocolBase)_classObjects.GetOrAdd(type, t => GetObject(t)!)).NewObject();
         }
         if (_autoPacketClass == null) {
             return new PacketClass(name);

@@ -29,12 +29,27 @@ public class Hello : ProtocolClass
     public string[] Strs;
     public int[][] Grid;
     public byte[][] Rows;
+    public int?[] NInts;
+    public long?[] NLongs;
+    public int?[][] NGrid;
     public object[] Objs;
     public Dictionary<string, object> Meta;
     public Item Child;
     public Item[] Items;
     [Transient] public int Skip;
     public int _hidden;
+}
+
+public abstract class Header : ProtocolClass
+{
+    public int BaseId;
+}
+
+public class Derived : Header
+{
+    public override string Name => "Derived";
+    public override IProtocolBase NewObject() => new Derived();
+    public string Text;
 }
 
 /// <summary>Registered only by AddAllProtocolClasses.</summary>

@@ -19,7 +19,8 @@ public class ProtocolTests
     static Hello Sample(int skip = 9, int hidden = 7) => new Hello {
         By = 200, S = -2, I = 123456, NI = 5, NL = null, F = 1.5f, D = -2.25, Text = "日本語 text", Flag = true,
         Bytes = new byte[] { 1, 2, 3 }, Values = new[] { 0.5, 1e300 }, Strs = new[] { "a", "" },
-        Grid = new[] { new[] { 1, 2 }, new[] { 3, 4 } }, Rows = new[] { new byte[] { 9 }, new byte[] { 8 } },
+        Grid = new[] { new[] { 1, 2 }, new[] { 3 } }, Rows = new[] { new byte[] { 9 }, new byte[] { 8, 7 } },
+        NInts = new int?[] { 1, null }, NLongs = new long?[] { null, 2 }, NGrid = new[] { new int?[] { null }, new int?[] { 3, null } },
         Objs = new object[] { 1, "x", null, 2.5 },
         Meta = new Dictionary<string, object> { ["n"] = 1, ["_k"] = "kept", ["nil"] = null, ["it"] = new Item { L = 3 } },
         Child = new Item { L = long.MinValue, B = true }, Items = new[] { new Item { L = 1 }, new Item { L = 2, B = true } },
@@ -53,6 +54,34 @@ public class ProtocolTests
 
         Assert.Equal(encrypted ? 1 : 0, receiver.getCryptoMode(bytes));
         Assert.Equivalent(Sample(skip: 0, hidden: 0), back, strict: true);
+        Assert.Equal(new Dictionary<string, string> { ["n"] = "1", ["_k"] = "kept", ["nil"] = null, ["it"] = typeof(Item).FullName }, back.GetHashString("Meta"));
+    }
+
+    [Fact]
+    public void InheritedFieldIsWrittenOnce()
+    {
+        Protocol.AddProtocolClass(typeof(Derived));
+        Protocol protocol = new Protocol();
+        byte[] bytes = protocol.ProtocolToBytesNoCompress(new Derived { BaseId = 5, Text = "t" });
+
+        byte[] name = System.Text.Encoding.UTF8.GetBytes("BaseId");
+        Assert.Equal(bytes.AsSpan().IndexOf(name), bytes.AsSpan().LastIndexOf(name));
+        Assert.Equivalent(new Derived { BaseId = 5, Text = "t" }, protocol.BytesToProtocolNoCompress(bytes), strict: true);
+    }
+
+    [Fact]
+    public void FieldNameThatMatchesNoField()
+    {
+        PacketClass older = new PacketClass("Item");
+        older.SetObject("L", 5L);
+        older.SetObject("Gone", 1);
+        Protocol sender = new Protocol { ProtocolVersion = 2 };
+        byte[] bytes = sender.ProtocolToBytes(older);
+
+        Assert.Equal(5, Assert.IsType<Item>(new Protocol().BytesToProtocol(bytes)).L); // an older peer's field is skipped
+        Assert.Null(sender.BytesToProtocol(bytes)); // the same version fails the read
+        Assert.Throws<SProtocolException>(() => new Item().SetObject("Gone", 1));
+        Assert.Null(new Item().GetHashString("Gone"));
     }
 
     [Theory]
