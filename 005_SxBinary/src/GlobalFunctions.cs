@@ -174,13 +174,15 @@ namespace SxBinary
 		public static object[] getStringNull(long address, int encoding)
 		{
 			var window = Structures.Window;
-			var ret = new byte[BlockBuffer];
+			// Room for the longest string allowed, its terminator and the byte past it that the
+			// length check stops at.
+			var ret = new byte[Math.Max(BlockBuffer, Structures.RootStructure.MaxStringLength + 2)];
 			if (address < 0) 
 				throw new SBErrorException(Syntax, "The data is out of ranges.");
 			int offset = 0;
 			window.GetRawBytes(address + offset, ret);
 			int i = 0;
-			for (; i < BlockBuffer; i++)
+			for (; i < ret.Length; i++)
 			{
 				if (address + offset + i > window.Size)
 					throw new SBErrorException(Syntax, "The data is out of ranges.");
@@ -189,7 +191,7 @@ namespace SxBinary
 				if (ret[offset + i] == 0)
 					break;
 			}
-			if (i < BlockBuffer)
+			if (i < ret.Length)
 			{
 				var bytes = new byte[offset + i];
 				Buffer.BlockCopy(ret, 0, bytes, 0, offset + i);

@@ -458,7 +458,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		SBItem item = main.CreateSBItem(ValueStack[ValueStack.Depth-2].str,ValueStack[ValueStack.Depth-3].typenode,null);
 		if(item == null){
 			main.Notifies.OutError(LocationStack[LocationStack.Depth-3],"The bit count is overflow.");
-        		yyerrok();
+        		YYAbort();
 		}
 		item.Location = LocationStack[LocationStack.Depth-3];
 		main.LastItem = item;
@@ -481,7 +481,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		SBItem item = main.CreateSBItem(ValueStack[ValueStack.Depth-5].str,ValueStack[ValueStack.Depth-6].typenode,ValueStack[ValueStack.Depth-3].expr);
 		if(item == null){
 			main.Notifies.OutError(LocationStack[LocationStack.Depth-6],"The bit count is overflow.");
-        		yyerrok();
+        		YYAbort();
 		}
 		item.Location = LocationStack[LocationStack.Depth-6];
 		main.LastItem = item;
@@ -522,7 +522,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		SBItem item = main.CreateSBItem("_",ValueStack[ValueStack.Depth-3].typenode,null);
 		if(item == null){
 			main.Notifies.OutError(LocationStack[LocationStack.Depth-3],"The bit count is overflow.");
-        		yyerrok();
+        		YYAbort();
 		}
 		item.Location = LocationStack[LocationStack.Depth-3];
 		main.LastItem = item;
@@ -536,7 +536,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		SBItem item = main.CreateSBItem("_",ValueStack[ValueStack.Depth-6].typenode,ValueStack[ValueStack.Depth-3].expr);
 		if(item == null){
 			main.Notifies.OutError(LocationStack[LocationStack.Depth-6],"The bit count is overflow.");
-        		yyerrok();
+        		YYAbort();
 		}
 		item.Location = LocationStack[LocationStack.Depth-6];
 		main.LastItem = item;

@@ -237,7 +237,10 @@ namespace SxBinary
 				return false;
 			}
 			_items.Add(item);
-			_itemsHash.Add(name, item);
+			if (name != "_")
+			{
+				_itemsHash.Add(name, item);
+			}
 			return true;
 		}
 
@@ -375,7 +378,7 @@ namespace SxBinary
 					{
 						throw new InvalidOperationException();
 					}
-					LastItem.Size = size / 8;
+					LastItem.Size = SBItem.s_sizes[(int)LastItem.Type];
 					_currentStartBit = 0;
 				}
 				SBItem item = new SBItem(name, node.Type, LastItem, _currentStartBit, node.BitCount, isNextItem);

@@ -33,6 +33,16 @@ public class CompileTests
         }
     }
 
+    // The name "_" may be given to any number of structures; null stands for them, as a structure loads WPF.
+    [Fact]
+    public void UnderscoreStructureNameMayRepeat()
+    {
+        var structures = new SBStructures();
+        Assert.True(structures.Add("_", null));
+        Assert.True(structures.Add("_", null));
+        Assert.False(structures.Add("a", null) && structures.Add("a", null));
+    }
+
     // Outside a struct there is no member to name (rules 61 and 62), and a number too large for a long
     // is reported by the scanner: each is counted as an error instead of a crash.
     [Theory]
