@@ -968,7 +968,16 @@ namespace SxBinary
                         string backupPath = document.Path + ".bak";
                         // The previous file contents are kept as path + ".bak", overwriting any
                         // older backup.
-                        File.Copy(document.Path, backupPath, true);
+                        try
+                        {
+                            File.Copy(document.Path, backupPath, true);
+                        }
+                        catch (Exception)
+                        {
+                            SMessageBox.Error(GetStr(
+                                "Failed to save the file '" + document.Path + "'",
+                                "ファイル'" + document.Path + "'の保存に失敗しました。")).ShowDialog();
+                        }
                     }
 
                     if (!_edit.Save(document.Path))

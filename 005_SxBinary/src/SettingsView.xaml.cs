@@ -332,9 +332,8 @@ namespace SxBinary
         private void ExportSettingsButton_Click(object sender, RoutedEventArgs e)
         {
             _noClose = true;
-            // The thread is created without an apartment state, yet the file dialog is shown on
-            // it.
-            new System.Threading.Thread(new System.Threading.ThreadStart(() =>
+            // The file dialog is shown on the thread, so it runs in a single-threaded apartment.
+            var thread = new System.Threading.Thread(new System.Threading.ThreadStart(() =>
             {
                 SaveFileDialog dlg = new SaveFileDialog();
                 dlg.DefaultExt = ".txt";
@@ -379,7 +378,9 @@ namespace SxBinary
                 }
                 else
                     _noClose = false;
-            })).Start();
+            }));
+            thread.SetApartmentState(System.Threading.ApartmentState.STA);
+            thread.Start();
         }
 
         /// <summary>
@@ -389,7 +390,7 @@ namespace SxBinary
         private void ImportSettingsButton_Click(object sender, RoutedEventArgs e)
         {
             _noClose = true;
-            new System.Threading.Thread(new System.Threading.ThreadStart(() =>
+            var thread = new System.Threading.Thread(new System.Threading.ThreadStart(() =>
             {
                 OpenFileDialog dlg = new OpenFileDialog();
                 dlg.DefaultExt = ".txt";
@@ -453,7 +454,9 @@ namespace SxBinary
                 }
                 else
                     _noClose = false;
-            })).Start();
+            }));
+            thread.SetApartmentState(System.Threading.ApartmentState.STA);
+            thread.Start();
         }
 
         private void Close_Click(object sender, RoutedEventArgs e)
@@ -628,18 +631,17 @@ namespace SxBinary
                 MainWindow.GetStr("Input the script name.", "スクリプトの名前を入力してください。"), string.Empty);
             if (dlg.ShowDialog().Value)
             {
-                // The file is checked under the full name the user typed, but created under the
-                // name with its extension removed. So "a.txt" is checked as "a.txt" and created as
-                // "a".
+                // The file is checked and created under the name with its extension removed. So
+                // "a.txt" is checked and created as "a".
                 string path = Path.Combine(_scriptsDir, dlg.Input);
+                // Script files carry no extension. The list only shows files with an empty
+                // extension, so a name with one would never appear.
+                path = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path));
                 if (File.Exists(path))
                 {
                     SMessageBox.Error(MainWindow.GetStr("The script '" + dlg.Input + "' has exist already.", "スクリプト'" + dlg.Input + "'は既に存在します。")).ShowDialog();
                     return;
                 }
-                // Script files carry no extension. The list only shows files with an empty
-                // extension, so a name with one would never appear.
-                path = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path));
                 cssys.SFiles.WriteTextFile(path, string.Empty, false, null);
                 SetupControlersPage2();
             }
@@ -660,14 +662,14 @@ namespace SxBinary
                 if (dlg.ShowDialog().Value && dlg.Input != name)
                 {
                     string path2 = Path.Combine(_scriptsDir, dlg.Input);
+                    // Like in AddScript, the extension is removed from the new name so the renamed
+                    // file still shows in the list.
+                    path2 = Path.Combine(Path.GetDirectoryName(path2), Path.GetFileNameWithoutExtension(path2));
                     if (File.Exists(path2))
                     {
                         SMessageBox.Error(MainWindow.GetStr("The script '" + dlg.Input + "' has exist already.", "スクリプト'" + dlg.Input + "'は既に存在します。")).ShowDialog();
                         return;
                     }
-                    // Like in AddScript, the extension is removed from the new name so the renamed
-                    // file still shows in the list.
-                    path2 = Path.Combine(Path.GetDirectoryName(path2), Path.GetFileNameWithoutExtension(path2));
                     File.Move(path, path2);
                     SetupControlersPage2();
                 }
