@@ -955,42 +955,11 @@ namespace SxBinary
                 // without saving.
                 if (dialog.IsCacncel) return;
 
-                if (result == true && Path.GetFileNameWithoutExtension(document.Path).StartsWith("NewBinary"))
+                if (result == true)
                 {
-                    // 新規ファイルは名前を付けて保存、キャンセルされたらタブを残す
-                    ToolbarBtn_Click(_saveasbtn, null);
+                    // 保存ボタンと同じく保存する（新規ファイルは名前を付けて保存）、保存されなければタブを残す
+                    ToolbarBtn_Click(_savebtn, null);
                     if (document.IsUpdated) return;
-                }
-                else if (result == true)
-                {
-                    if (_settings.BackupWhenSaving)
-                    {
-                        string backupPath = document.Path + ".bak";
-                        // The previous file contents are kept as path + ".bak", overwriting any
-                        // older backup.
-                        try
-                        {
-                            File.Copy(document.Path, backupPath, true);
-                        }
-                        catch (Exception)
-                        {
-                            SMessageBox.Error(GetStr(
-                                "Failed to save the file '" + document.Path + "'",
-                                "ファイル'" + document.Path + "'の保存に失敗しました。")).ShowDialog();
-                        }
-                    }
-
-                    if (!_edit.Save(document.Path))
-                    {
-                        SMessageBox.Error(GetStr(
-                            "Failed to save the file '" + document.Path + "'",
-                            "ファイル'" + document.Path + "'の保存に失敗しました。")).ShowDialog();
-                        return;
-                    }
-
-                    // The file's new write time is recorded so the external-change check does not
-                    // treat this save as an outside update.
-                    document.UpdateLastModified();
                 }
             }
 
@@ -1105,6 +1074,8 @@ namespace SxBinary
                 if (_settings.BackupWhenSaving)
                 {
                     string backupPath = document.Path + ".bak";
+                    // The previous file contents are kept as path + ".bak", overwriting any
+                    // older backup.
                     try
                     {
                         File.Copy(document.Path, backupPath, true);
@@ -1125,6 +1096,8 @@ namespace SxBinary
                     return;
                 }
 
+                // The file's new write time is recorded so the external-change check does not
+                // treat this save as an outside update.
                 document.UpdateLastModified();
             }
             else if (sender == _saveasbtn)
