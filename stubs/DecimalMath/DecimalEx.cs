@@ -1,5 +1,5 @@
 // Stands in for DecimalMath.DecimalEx of the third-party DecimalMath library (not served by NuGet here).
-// Written from its callers in 002_CsCalcLib and 004_CsCalcLib: rounding of SCValue results and the
+// Written from its callers in CsCalcLib and CsCalcNoDateLib: rounding of SCValue results and the
 // backtick power operator, all computed in decimal.
 namespace DecimalMath;
 

@@ -1,5 +1,5 @@
 // Stands in for the runtime of the Gardens Point Parser Generator (GPPG 1.5.x, namespace QUT.Gppg), which the
-// generated Parser.cs files of 002_CsCalcLib, 004_CsCalcLib and 005_SxBinary derive from. Written from what those
+// generated Parser.cs files of CsCalcLib, CsCalcNoDateLib and SxBinary derive from. Written from what those
 // parsers call: a table-driven LALR(1) shift-reduce driver with GPPG-style error recovery. It is linked as a source
 // file into each of those projects; each project keeps its own QUT/Gppg/IMerge.cs, which this file uses.
 // 005 adds two customisations: LexLocation.FilePath (kept by Merge) and ShiftReduceParser.FilePath.

@@ -1,5 +1,5 @@
 // Stands in for SSys.ControlAdorner from the author's SSys library (not in the repository).
-// Written from its callers: 001_CalcTextBox (the result popup beside a CalcTextBox) and 005_SxBinary
+// Written from its callers: CalcTextBox (the result popup beside a CalcTextBox) and SxBinary
 // (the hint over the search box): an element shown in the adorner layer at an offset from another element.
 using System.Windows;
 using System.Windows.Documents;

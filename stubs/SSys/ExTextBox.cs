@@ -1,5 +1,5 @@
 // Stands in for SSys.ExTextBox from the author's SSys library (not in the repository).
-// Written from its callers: 001_CalcTextBox (CalcTextBox derives from it) and 005_SxBinary
+// Written from its callers: CalcTextBox (CalcTextBox derives from it) and SxBinary
 // (MainWindow's value fields, SettingsView's path fields): a text box that validates its text as it changes.
 using System.Windows;
 using System.Windows.Controls;

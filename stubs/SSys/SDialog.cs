@@ -1,5 +1,5 @@
 // Stands in for SSys.SDialog from the author's SSys library (not in the repository).
-// Written from its callers in 005_SxBinary: the base of its dialogs and tool windows (SettingsView,
+// Written from its callers in SxBinary: the base of its dialogs and tool windows (SettingsView,
 // OutputDialog, SaveConfirmDialog, SelectFileWindow, StructureWindow) and of SMessageBox and InputDialog.
 using System.Windows;
 using System.Windows.Input;

@@ -1,5 +1,5 @@
 // Stands in for SSys.SRGBA from the author's SSys library (not in the repository).
-// Written from its caller in 005_SxBinary (MainWindow.ScriptOutputLine): a colour read from text such as
+// Written from its caller in SxBinary (MainWindow.ScriptOutputLine): a colour read from text such as
 // "#EEE", and its brush.
 using System.Windows.Media;
 

@@ -1,5 +1,5 @@
 // Stands in for SSys.STask from the author's SSys library (not in the repository).
-// Written from its callers: 001_CalcTextBox and 005_SxBinary, which reach the UI from timers, the pipe thread
+// Written from its callers: CalcTextBox and SxBinary, which reach the UI from timers, the pipe thread
 // and worker threads.
 using System.Windows;
 

@@ -1,5 +1,5 @@
 // Stands in for SSys.SWindow from the author's SSys library (not in the repository).
-// Written from its callers in 005_SxBinary: MainWindow and, through SDialog, every dialog and tool window,
+// Written from its callers in SxBinary: MainWindow and, through SDialog, every dialog and tool window,
 // which call Initialize from their Loaded handlers and may turn the minimise button off.
 using System.Runtime.InteropServices;
 using System.Windows;

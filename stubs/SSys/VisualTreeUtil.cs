@@ -1,5 +1,5 @@
 // Stands in for SSys.VisualTreeUtil from the author's SSys library (not in the repository).
-// Written from its callers: 001_CalcTextBox and 005_SxBinary, which take the TextBlock out of a popup's Border.
+// Written from its callers: CalcTextBox and SxBinary, which take the TextBlock out of a popup's Border.
 using System.Windows;
 using System.Windows.Media;
 

@@ -1,5 +1,5 @@
 // Stands in for SSys.WpfResource from the author's SSys library (not in the repository).
-// Written from its callers: 001_CalcTextBox (the result popup) and 005_SxBinary (the search hint), which
+// Written from its callers: CalcTextBox (the result popup) and SxBinary (the search hint), which
 // build an element from a template kept in a XAML resource dictionary.
 using System.Windows;
 

@@ -1,5 +1,5 @@
 // Stands in for SSys.WpfSPath from the author's SSys library (not in the repository).
-// Written from its caller in 005_SxBinary (MainWindow.AppDataFolder): the path of the application's per-user
+// Written from its caller in SxBinary (MainWindow.AppDataFolder): the path of the application's per-user
 // data folder, which holds the settings and the scripts.
 using System.Reflection;
 

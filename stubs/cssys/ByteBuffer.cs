@@ -1,5 +1,5 @@
 // Stands in for cssys.ByteBuffer from the author's cssys library (not in the repository).
-// Written from its callers in 003_CsCPOH and 005_SxBinary: a growable little-endian writer and a
+// Written from its callers in CsCPOH and SxBinary: a growable little-endian writer and a
 // sequential reader. Strings are an int32 byte count followed by UTF-8 bytes; byte arrays are raw,
 // with no length. Reading past the end throws.
 using System.Buffers.Binary;

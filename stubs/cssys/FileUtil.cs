@@ -1,5 +1,5 @@
 // Stands in for cssys.FileUtil (with FindFirstFileReturn and FileKind) from the author's cssys
-// library (not in the repository). Written from its callers in 005_SxBinary (MainWindow, SettingsView),
+// library (not in the repository). Written from its callers in SxBinary (MainWindow, SettingsView),
 // which list the scripts folder.
 namespace cssys;
 

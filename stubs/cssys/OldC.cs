@@ -1,5 +1,5 @@
 // Stands in for cssys.OldC from the author's cssys library (not in the repository).
-// Written from its callers in 005_SxBinary (Notifies, SBErrorException): C-style formatting of
+// Written from its callers in SxBinary (Notifies, SBErrorException): C-style formatting of
 // %s, %d and %x, with %% for a percent sign.
 using System.Globalization;
 using System.Text;

@@ -1,5 +1,5 @@
 // Stands in for cssys.Resource from the author's cssys library (not in the repository).
-// Written from its callers: 001_CalcTextBox (CalcTextBox.OnLoaded) and 005_SxBinary (MainWindow.Window_Loaded),
+// Written from its callers: CalcTextBox (CalcTextBox.OnLoaded) and SxBinary (MainWindow.Window_Loaded),
 // which name the WPF resources built into an assembly.
 using System.Collections;
 using System.Resources;

@@ -1,5 +1,5 @@
 // Stands in for cssys.SBytes from the author's cssys library, which is not in the repository.
-// Written from its callers in 005_SxBinary/src/SBinaryWindow.cs and the undo history: a byte range
+// Written from its callers in SxBinary/src/SBinaryWindow.cs and the undo history: a byte range
 // held in memory, or spilled to a cache file when it is large.
 using System;
 using System.IO;

@@ -1,5 +1,5 @@
 // Stands in for cssys.SCulture from the author's cssys library (not in the repository).
-// Written from its caller in 005_SxBinary (MainWindow's constructor), which shows English only for "en".
+// Written from its caller in SxBinary (MainWindow's constructor), which shows English only for "en".
 using System.Globalization;
 
 namespace cssys;

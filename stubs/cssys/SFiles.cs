@@ -1,5 +1,5 @@
 // Stands in for cssys.SFiles from the author's cssys library (not in the repository).
-// Written from its callers in 005_SxBinary (Settings, MarksManager, SBinaryWindow, SettingsView):
+// Written from its callers in SxBinary (Settings, MarksManager, SBinaryWindow, SettingsView):
 // whole-file reads and writes that report failure by their return value.
 using System.Text;
 

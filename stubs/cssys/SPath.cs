@@ -1,5 +1,5 @@
 // Stands in for cssys.SPath from the author's cssys library (not in the repository).
-// Written from its callers in 005_SxBinary: a file path and the parts of it they read.
+// Written from its callers in SxBinary: a file path and the parts of it they read.
 // SSys's WpfSPath derives from it.
 namespace cssys;
 

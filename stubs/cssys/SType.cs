@@ -1,5 +1,5 @@
 // Stands in for cssys.SType from the author's cssys library (not in the repository).
-// Written from its callers, SystemFunctions.AddFunctions in 002_CsCalcLib and 004_CsCalcLib: a wrapper
+// Written from its callers, SystemFunctions.AddFunctions in CsCalcLib and CsCalcNoDateLib: a wrapper
 // over a Type that lists its methods.
 using System.Reflection;
 

@@ -1,5 +1,5 @@
 // Stands in for cssys.SUtils from the author's cssys library (not in the repository).
-// Written from its caller in 005_SxBinary (GlobalFunctions.addItem, DEBUG builds only).
+// Written from its caller in SxBinary (GlobalFunctions.addItem, DEBUG builds only).
 namespace cssys;
 
 public static class SUtils

@@ -1,5 +1,5 @@
 // Stands in for the string extensions of the author's cssys library (not in the repository).
-// Written from their callers in 005_SxBinary (MainWindow, MarksManager).
+// Written from their callers in SxBinary (MainWindow, MarksManager).
 namespace cssys;
 
 public static class StringExtensions

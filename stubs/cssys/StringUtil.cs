@@ -1,5 +1,5 @@
 // Stands in for cssys.StringUtil from the author's cssys library (not in the repository).
-// Written from its caller in 005_SxBinary (MainWindow.TemporaryFolder).
+// Written from its caller in SxBinary (MainWindow.TemporaryFolder).
 namespace cssys;
 
 public static class StringUtil

@@ -1,5 +1,5 @@
 // Stands in for scbscript.Script, the author's script engine (not in the repository). A plain
-// stand-in: no script language is provided. It keeps the globals that 005_SxBinary sets, defines no
+// stand-in: no script language is provided. It keeps the globals that SxBinary sets, defines no
 // functions, and refuses any non-empty script section with "Scripting is not available.".
 using scbscript.Notifies;
 
