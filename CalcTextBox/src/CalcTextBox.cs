@@ -77,7 +77,7 @@ namespace CalcTextBox
         }
         public void AddVariable(string id, SDate value)
         {
-            _calcMain.AddVariable(id, (object)value);
+            _calcMain.AddVariable(id, value);
         }
         public void AddVariable(string id, Func<string, object> action)
         {
