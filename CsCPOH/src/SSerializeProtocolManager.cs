@@ -62,7 +62,7 @@ public class SSerializeProtocolManager
     /// <summary>
     /// 書き込みモードか
     /// </summary>
-    private bool _isWritting;
+    private bool _isWriting;
 
     /// <summary>
     /// パケット同士のバージョンチェック
@@ -128,7 +128,7 @@ public class SSerializeProtocolManager
         }
         ProtocolClass._serializeManager = this;
         PacketClass._serializeManager   = this;
-        _isWritting = true;
+        _isWriting = true;
         _buffer = new ByteBuffer();
         _noCompress = false;
     }
@@ -141,7 +141,7 @@ public class SSerializeProtocolManager
         }
         ProtocolClass._serializeManager = this;
         PacketClass._serializeManager   = this;
-        _isWritting = true;
+        _isWriting = true;
         _buffer = new ByteBuffer();
         _noCompress = true;
     }
@@ -152,7 +152,7 @@ public class SSerializeProtocolManager
     /// <param name="obj">オブジェクト。このオブジェクトからフィールドをシリアライズする。</param>
     public void WriteObject(IProtocolBase obj)
     {
-        if (_isWritting) {
+        if (_isWriting) {
             WriteObjectImpl(obj.GetType(), ROOT_NAME, obj);
         }
     }
@@ -170,7 +170,7 @@ public class SSerializeProtocolManager
         _isVersionMatched = isVersionMatched;
         ProtocolClass._serializeManager = this;
         PacketClass._serializeManager   = this;
-        _isWritting = false;
+        _isWriting = false;
         byte[] buf = SLZ4.Decompress(data);
         _buffer = new ByteBuffer(buf);
     }
@@ -184,7 +184,7 @@ public class SSerializeProtocolManager
         _isVersionMatched = isVersionMatched;
         ProtocolClass._serializeManager = this;
         PacketClass._serializeManager   = this;
-        _isWritting = false;
+        _isWriting = false;
         _buffer = new ByteBuffer(data);
     }
 
@@ -194,7 +194,7 @@ public class SSerializeProtocolManager
     public IProtocolBase? ReadObject()
     {
         // フィールド
-        if (!_isWritting) {
+        if (!_isWriting) {
             return (IProtocolBase?)ReadObjectImpl(null);
         }
         return null;
@@ -207,7 +207,7 @@ public class SSerializeProtocolManager
     public byte[]? Close()
     {
         byte[]? ret = null;
-        if (_buffer != null && _isWritting) {
+        if (_buffer != null && _isWriting) {
             if (_noCompress) {
                 ret = _buffer.ToArray();
             } else {
