@@ -319,19 +319,19 @@ public class SSerializeProtocolManager
                 uType = _types[type];
                 _buffer.PutByte((byte)uType);
 
-                int sl = 0;
+                int rowLength = 0;
                 if (uLen > 0) {
                     for (int i = 0; i < uLen; i++) {
                        // 行ごとに長さを書く
                        v = ((Array)obj).GetValue(i);
-                       sl = ((Array)(v!)).Length;
-                       _buffer.PutInt(sl);
+                       rowLength = ((Array)(v!)).Length;
+                       _buffer.PutInt(rowLength);
                        if (uType == TYPE_BYTE) {
                             Byte[] arrayByte = (Byte[])((Array)obj).GetValue(i);
                             _buffer.PutByteArray(arrayByte);
                        } else if (uType == TYPE_OBJECT) {
                             object[] objs = (object[])((Array)obj).GetValue(i);
-                            for (int n = 0; n < sl; n++) {
+                            for (int n = 0; n < rowLength; n++) {
                                 v = ((Array)objs).GetValue(n);
                                 if (v == null) {
                                     _buffer.PutByte((byte)TYPE_NULL);
@@ -346,7 +346,7 @@ public class SSerializeProtocolManager
                             }
                         } else {
                             object objs = ((Array)obj).GetValue(i)!;
-                            for (int n = 0; n < sl; n++) {
+                            for (int n = 0; n < rowLength; n++) {
                                 v = ((Array)objs).GetValue(n);
                                 if (IsNullable(type)) {
                                     _buffer.PutByte((byte)(v == null ? TYPE_NULL : uType));
@@ -458,8 +458,8 @@ public class SSerializeProtocolManager
 
         if (uType == SSerializeProtocolManager.TYPE_HASH) {
             Dictionary<string, object> hash = new Dictionary<string, object>();
-            int index = _buffer.GetInt();
-            for (int i = 0; i < index; i++) {
+            int count = _buffer.GetInt();
+            for (int i = 0; i < count; i++) {
                 ReadObjectImpl(null, hash);
             }
             SetField(parent, parentType, hash, sFieldName, parentHash);
@@ -499,17 +499,17 @@ public class SSerializeProtocolManager
             if (uLen > 0) {
                 if (uType == SSerializeProtocolManager.TYPE_BYTE) {
                     for (int i = 0; i < uLen; i++) {
-                        int sl = _buffer.GetInt();
-                        object? o = _buffer.GetByteArray(sl);
+                        int rowLength = _buffer.GetInt();
+                        object? o = _buffer.GetByteArray(rowLength);
                         ((Array)obj).SetValue(o, i);
                     }
                 } else if (uType == SSerializeProtocolManager.TYPE_OBJECT) {
                     for (int i = 0; i < uLen; i++) {
-                       int sl = _buffer.GetInt();
-                       object? objs = Array.CreateInstance(GetTypeClass(uType), sl);
+                       int rowLength = _buffer.GetInt();
+                       object? objs = Array.CreateInstance(GetTypeClass(uType), rowLength);
                         ((Array)obj).SetValue(objs, i);
 
-                        for (int n = 0; n < sl; n++) {
+                        for (int n = 0; n < rowLength; n++) {
                             int tp = _buffer.GetByte();
                             object? o = ReadBasicTypeObject(tp);
                             ((Array)objs).SetValue(o, n);
@@ -517,11 +517,11 @@ public class SSerializeProtocolManager
                     }
                 } else {
                     for (int i = 0; i < uLen; i++) {
-                        int sl = _buffer.GetInt();
-                        object? objs = Array.CreateInstance(GetTypeClass(uType), sl);
+                        int rowLength = _buffer.GetInt();
+                        object? objs = Array.CreateInstance(GetTypeClass(uType), rowLength);
                         ((Array)obj).SetValue(objs, i);
 
-                        for (int n = 0; n < sl; n++) {
+                        for (int n = 0; n < rowLength; n++) {
                             object? o = ReadBasicTypeObject(uType == SSerializeProtocolManager.TYPE_LINT || uType == SSerializeProtocolManager.TYPE_LLONG ? _buffer.GetByte() : uType);
                             ((Array)objs).SetValue(o, n);
                         }
