@@ -296,8 +296,7 @@ public class SSerializeProtocolManager
             object? v;
             if (uType < TYPE_CLASS) {
                 if (uType == TYPE_BYTE) {
-                    Byte[] arrayByte = (Byte[])obj;
-                    _buffer.PutByteArray(arrayByte);
+                    _buffer.PutByteArray((Byte[])obj);
                     return;
                 }
                 for (int i = 0; i < uLen; i++) {
@@ -327,12 +326,11 @@ public class SSerializeProtocolManager
                        rowLength = ((Array)(v!)).Length;
                        _buffer.PutInt(rowLength);
                        if (uType == TYPE_BYTE) {
-                            Byte[] arrayByte = (Byte[])((Array)obj).GetValue(i);
-                            _buffer.PutByteArray(arrayByte);
+                            _buffer.PutByteArray((Byte[])((Array)obj).GetValue(i));
                        } else if (uType == TYPE_OBJECT) {
                             object[] objs = (object[])((Array)obj).GetValue(i);
                             for (int n = 0; n < rowLength; n++) {
-                                v = ((Array)objs).GetValue(n);
+                                v = objs.GetValue(n);
                                 if (v == null) {
                                     _buffer.PutByte((byte)TYPE_NULL);
                                     continue;
@@ -510,8 +508,7 @@ public class SSerializeProtocolManager
                         ((Array)obj).SetValue(objs, i);
 
                         for (int n = 0; n < rowLength; n++) {
-                            int tp = _buffer.GetByte();
-                            object? o = ReadBasicTypeObject(tp);
+                            object? o = ReadBasicTypeObject(_buffer.GetByte());
                             ((Array)objs).SetValue(o, n);
                         }
                     }
