@@ -62,7 +62,7 @@ public class SSerializeProtocolManager
     /// <summary>
     /// 書き込みモードか
     /// </summary>
-    private bool _isWritting;
+    private bool _isWriting;
 
     /// <summary>
     /// パケット同士のバージョンチェック
@@ -128,7 +128,7 @@ public class SSerializeProtocolManager
         }
         ProtocolClass._serializeManager = this;
         PacketClass._serializeManager   = this;
-        _isWritting = true;
+        _isWriting = true;
         _buffer = new ByteBuffer();
         _noCompress = false;
     }
@@ -141,7 +141,7 @@ public class SSerializeProtocolManager
         }
         ProtocolClass._serializeManager = this;
         PacketClass._serializeManager   = this;
-        _isWritting = true;
+        _isWriting = true;
         _buffer = new ByteBuffer();
         _noCompress = true;
     }
@@ -152,7 +152,7 @@ public class SSerializeProtocolManager
     /// <param name="obj">オブジェクト。このオブジェクトからフィールドをシリアライズする。</param>
     public void WriteObject(IProtocolBase obj)
     {
-        if (_isWritting) {
+        if (_isWriting) {
             WriteObjectImpl(obj.GetType(), ROOT_NAME, obj);
         }
     }
@@ -170,7 +170,7 @@ public class SSerializeProtocolManager
         _isVersionMatched = isVersionMatched;
         ProtocolClass._serializeManager = this;
         PacketClass._serializeManager   = this;
-        _isWritting = false;
+        _isWriting = false;
         byte[] buf = SLZ4.Decompress(data);
         _buffer = new ByteBuffer(buf);
     }
@@ -184,7 +184,7 @@ public class SSerializeProtocolManager
         _isVersionMatched = isVersionMatched;
         ProtocolClass._serializeManager = this;
         PacketClass._serializeManager   = this;
-        _isWritting = false;
+        _isWriting = false;
         _buffer = new ByteBuffer(data);
     }
 
@@ -194,7 +194,7 @@ public class SSerializeProtocolManager
     public IProtocolBase? ReadObject()
     {
         // フィールド
-        if (!_isWritting) {
+        if (!_isWriting) {
             return (IProtocolBase?)ReadObjectImpl(null);
         }
         return null;
@@ -207,7 +207,7 @@ public class SSerializeProtocolManager
     public byte[]? Close()
     {
         byte[]? ret = null;
-        if (_buffer != null && _isWritting) {
+        if (_buffer != null && _isWriting) {
             if (_noCompress) {
                 ret = _buffer.ToArray();
             } else {
@@ -296,8 +296,7 @@ public class SSerializeProtocolManager
             object? v;
             if (uType < TYPE_CLASS) {
                 if (uType == TYPE_BYTE) {
-                    Byte[] arrayByte = (Byte[])obj;
-                    _buffer.PutByteArray(arrayByte);
+                    _buffer.PutByteArray((Byte[])obj);
                     return;
                 }
                 for (int i = 0; i < uLen; i++) {
@@ -319,20 +318,19 @@ public class SSerializeProtocolManager
                 uType = _types[type];
                 _buffer.PutByte((byte)uType);
 
-                int sl = 0;
+                int rowLength = 0;
                 if (uLen > 0) {
                     for (int i = 0; i < uLen; i++) {
                        // 行ごとに長さを書く
                        v = ((Array)obj).GetValue(i);
-                       sl = ((Array)(v!)).Length;
-                       _buffer.PutInt(sl);
+                       rowLength = ((Array)(v!)).Length;
+                       _buffer.PutInt(rowLength);
                        if (uType == TYPE_BYTE) {
-                            Byte[] arrayByte = (Byte[])((Array)obj).GetValue(i);
-                            _buffer.PutByteArray(arrayByte);
+                            _buffer.PutByteArray((Byte[])((Array)obj).GetValue(i));
                        } else if (uType == TYPE_OBJECT) {
                             object[] objs = (object[])((Array)obj).GetValue(i);
-                            for (int n = 0; n < sl; n++) {
-                                v = ((Array)objs).GetValue(n);
+                            for (int n = 0; n < rowLength; n++) {
+                                v = objs.GetValue(n);
                                 if (v == null) {
                                     _buffer.PutByte((byte)TYPE_NULL);
                                     continue;
@@ -346,7 +344,7 @@ public class SSerializeProtocolManager
                             }
                         } else {
                             object objs = ((Array)obj).GetValue(i)!;
-                            for (int n = 0; n < sl; n++) {
+                            for (int n = 0; n < rowLength; n++) {
                                 v = ((Array)objs).GetValue(n);
                                 if (IsNullable(type)) {
                                     _buffer.PutByte((byte)(v == null ? TYPE_NULL : uType));
@@ -458,8 +456,8 @@ public class SSerializeProtocolManager
 
         if (uType == SSerializeProtocolManager.TYPE_HASH) {
             Dictionary<string, object> hash = new Dictionary<string, object>();
-            int index = _buffer.GetInt();
-            for (int i = 0; i < index; i++) {
+            int count = _buffer.GetInt();
+            for (int i = 0; i < count; i++) {
                 ReadObjectImpl(null, hash);
             }
             SetField(parent, parentType, hash, sFieldName, parentHash);
@@ -499,29 +497,28 @@ public class SSerializeProtocolManager
             if (uLen > 0) {
                 if (uType == SSerializeProtocolManager.TYPE_BYTE) {
                     for (int i = 0; i < uLen; i++) {
-                        int sl = _buffer.GetInt();
-                        object? o = _buffer.GetByteArray(sl);
+                        int rowLength = _buffer.GetInt();
+                        object? o = _buffer.GetByteArray(rowLength);
                         ((Array)obj).SetValue(o, i);
                     }
                 } else if (uType == SSerializeProtocolManager.TYPE_OBJECT) {
                     for (int i = 0; i < uLen; i++) {
-                       int sl = _buffer.GetInt();
-                       object? objs = Array.CreateInstance(GetTypeClass(uType), sl);
+                       int rowLength = _buffer.GetInt();
+                       object? objs = Array.CreateInstance(GetTypeClass(uType), rowLength);
                         ((Array)obj).SetValue(objs, i);
 
-                        for (int n = 0; n < sl; n++) {
-                            int tp = _buffer.GetByte();
-                            object? o = ReadBasicTypeObject(tp);
+                        for (int n = 0; n < rowLength; n++) {
+                            object? o = ReadBasicTypeObject(_buffer.GetByte());
                             ((Array)objs).SetValue(o, n);
                         }
                     }
                 } else {
                     for (int i = 0; i < uLen; i++) {
-                        int sl = _buffer.GetInt();
-                        object? objs = Array.CreateInstance(GetTypeClass(uType), sl);
+                        int rowLength = _buffer.GetInt();
+                        object? objs = Array.CreateInstance(GetTypeClass(uType), rowLength);
                         ((Array)obj).SetValue(objs, i);
 
-                        for (int n = 0; n < sl; n++) {
+                        for (int n = 0; n < rowLength; n++) {
                             object? o = ReadBasicTypeObject(uType == SSerializeProtocolManager.TYPE_LINT || uType == SSerializeProtocolManager.TYPE_LLONG ? _buffer.GetByte() : uType);
                             ((Array)objs).SetValue(o, n);
                         }
