@@ -343,7 +343,7 @@ namespace SxBinary
             _edit.OnSearch += Search_Do;
             _searchAdorner = new ControlAdorner(_search, true, false);
             var tb = WpfResource.LoadXamlControlTemplate<Border>(
-                Resource.Uri(TemporaryDirectoryName, "resources/Template.xaml"),
+                Resource.Uri(Constants.ApplicationName, "resources/Template.xaml"),
                 "search_adorner", this);
             _searchAdornerText = (TextBlock)VisualTreeUtil.FindFirstChild(tb, typeof(TextBlock));
             _searchAdorner.Content = tb;
@@ -512,11 +512,11 @@ namespace SxBinary
                                 }
 
                                 doc.UpdateLastModified();
-                                _timer2.Change(1500, 1500);
+                                _timer2.Change(Constants.ObserveChangingFileDuration, Constants.ObserveChangingFileDuration);
                             }
                         }
                     });
-                }, null, 1500, 1500
+                }, null, Constants.ObserveChangingFileDuration, Constants.ObserveChangingFileDuration
             );
 
             EnableToolbarButtons();
@@ -544,7 +544,7 @@ namespace SxBinary
                 if (_commandLineArgs.Length == 1)
                 {
                     // パイプで開くよう伝え、終了する
-                    using (var pipeClient = new NamedPipeClientStream("IXLETO-SxBinary-Pipe"))
+                    using (var pipeClient = new NamedPipeClientStream(Constants.ApplicationPipName))
                     {
                         try
                         {
@@ -735,7 +735,7 @@ namespace SxBinary
         {
             // The width is fixed at 680 to match the XAML. Only the height can change, and only
             // the height is saved.
-            Width = 680;
+            Width = Constants.WindowWidth;
             if (!IsLocationChanging && _structureWindow is not null)
                 _structureWindow.Height = Height;
 
@@ -1031,7 +1031,7 @@ namespace SxBinary
             {
                 // The path is only a file name with no directory. Numbers increase and are never
                 // reused within a session.
-                _edit.New($"NewBinary{_newFileNumber++}.bin");
+                _edit.New($"{Constants.NewDocumentPrefix}{_newFileNumber++}.bin");
                 _edit.IsReadOnly = false;
                 _edit.NotifyMoveCursor();
                 DocumentContent document = _edit.Document;
@@ -1064,7 +1064,7 @@ namespace SxBinary
                 DocumentContent document = _documents[index];
                 // Any document whose file name starts with "NewBinary", including one loaded from
                 // disk, is routed to Save As.
-                if (Path.GetFileNameWithoutExtension(document.Path).StartsWith("NewBinary"))
+                if (Path.GetFileNameWithoutExtension(document.Path).StartsWith(Constants.NewDocumentPrefix))
                 {
                     // 新規ファイルは名前を付けて保存
                     ToolbarBtn_Click(_saveasbtn, e);
@@ -1353,7 +1353,7 @@ namespace SxBinary
                 try
                 {
                     pipeServer = new NamedPipeServerStream(
-                        "IXLETO-SxBinary-Pipe", PipeDirection.InOut, 1);
+                        Constants.ApplicationPipName, PipeDirection.InOut, 1);
                     // loop is shared with the callback below, so it is reset here before each new
                     // wait.
                     loop = true;
@@ -1473,7 +1473,7 @@ namespace SxBinary
         {
             // The list is trimmed before adding, so it tops out at 513 lines: at 513 one is
             // removed and the new one makes 513 again.
-            if (Output.Count > 512)
+            if (Output.Count > Constants.OutputMaximumLines)
             {
                 // 最初の行を削る
                 Output.RemoveAt(0);
@@ -1494,7 +1494,7 @@ namespace SxBinary
         /// </summary>
         internal void Warning(string message)
         {
-            if (Output.Count > 512)
+            if (Output.Count > Constants.OutputMaximumLines)
             {
                 // 最初の行を削る
                 Output.RemoveAt(0);
@@ -1515,7 +1515,7 @@ namespace SxBinary
         /// </summary>
         internal void Error(string message)
         {
-            if (Output.Count > 512)
+            if (Output.Count > Constants.OutputMaximumLines)
             {
                 // 最初の行を削る
                 Output.RemoveAt(0);
@@ -1644,7 +1644,7 @@ namespace SxBinary
             else if (sender == _strLength || sender == _string)
             {
                 Selection selection = _edit.Selection;
-                int count = 1024 * 8;
+                int count = Constants.StringBoxSize;
                 if (selection.IsSelected)
                 {
                     count = (int)(selection.EndPos - selection.StartPos);
@@ -1842,7 +1842,7 @@ namespace SxBinary
                 Selection s = _edit.Selection;
                 // With no selection, at most 8192 bytes are decoded. Values_GotFocus uses the same
                 // limit.
-                int count = 1024 * 8;
+                int count = Constants.StringBoxSize;
                 if (s.IsSelected)
                 {
                     count = (int)(s.EndPos - s.StartPos);
@@ -2076,7 +2076,7 @@ namespace SxBinary
             {
                 if (text == "----") return string.Empty;
                 // The length field accepts 1 to 4096 characters.
-                if (v < 1 || v > 4096) return GetStr("Value is out of range.", "値が範囲外です");
+                if (v < 1 || v > Constants.StringBoxLength) return GetStr("Value is out of range.", "値が範囲外です");
                 return null;
             };
             _strLength.KeyDown += Number_KeyDown;
@@ -2527,7 +2527,7 @@ namespace SxBinary
             // only 524288 bytes. With minSize of exactly 1 MiB, the first chunk is compared whole,
             // and a second pass with size 0 ends the loop.
             var minSize = Math.Min(window1.Size, window2.Size);
-            byte[] buf1 = new byte[1024 * 1024]; // 作業用容量
+            byte[] buf1 = new byte[Constants.BufferSize]; // 作業用容量
             byte[] buf2 = new byte[buf1.Length]; // 作業用容量
             bool isMatch = true;
             {

@@ -198,7 +198,7 @@ namespace SxBinary
     {
         private Dictionary<string, MarksNode> _marks = new Dictionary<string, MarksNode>();
 
-        public long ExpireDays { get; set; } = 90;
+        public long ExpireDays { get; set; } = Constants.DefaultMarksExpireDays;
 
         public MarksManager()
         {
@@ -239,7 +239,7 @@ namespace SxBinary
             int n = 0;
             foreach (MarksNode i in _marks.Values)
             {
-                if (i.Path.Length > 0 && !i.Path.StartsWith("NewBinary"))
+                if (i.Path.Length > 0 && !i.Path.StartsWith(Constants.NewDocumentPrefix))
                 {
                     n++;
                 }
@@ -247,7 +247,7 @@ namespace SxBinary
             d.PutInt(n);
             foreach (MarksNode i in _marks.Values)
             {
-                if (i.Path.Length > 0 && !i.Path.StartsWith("NewBinary"))
+                if (i.Path.Length > 0 && !i.Path.StartsWith(Constants.NewDocumentPrefix))
                 {
                     i.Save(d);
                 }
@@ -309,7 +309,7 @@ namespace SxBinary
         {
             // There are 10^7 ticks per second, which makes 864,000,000,000 ticks per day. With 90
             // days, the cutoff is 7.776e13 ticks back.
-            long eTime = DateTime.Now.Ticks - 10L * 1000 * 1000 * 60 * 60 * 24 * ExpireDays;
+            long eTime = DateTime.Now.Ticks - Constants.OneDayTicks * ExpireDays;
             List<string> removed = new List<string>();
             foreach (MarksNode i in _marks.Values)
             {

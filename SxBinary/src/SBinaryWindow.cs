@@ -55,7 +55,7 @@ public class SBinaryWindow : IDisposable
     {
         _histories = new Histories(this);
         // Static, so every instance sets it again to the same path.
-        HistoryFolder = Path.Combine(MainWindow.TemporaryFolder, "history");
+        HistoryFolder = Path.Combine(MainWindow.TemporaryFolder, Constants.HistoryFoldeName);
         Directory.CreateDirectory(HistoryFolder);
         Clear();
     }
@@ -115,7 +115,7 @@ public class SBinaryWindow : IDisposable
         }
         // 2048 bytes of slack let small inserts go in without a new array. For example, a
         // 1000-byte file gets a 3048-byte array.
-        _reserve = _size + 2048;
+        _reserve = _size + Constants.ReserveBufferSize;
         {
             var cache = new byte[_reserve];
             Buffer.BlockCopy(_cache, 0, cache, 0, (int)_size);
@@ -137,13 +137,13 @@ public class SBinaryWindow : IDisposable
         }
         if (_onMemory)
         {
-            return new SBytes(_cache, (int)address, (int)size, (size > 1048576));
+            return new SBytes(_cache, (int)address, (int)size, (size > Constants.BytesFileSizeThreshold));
         }
         long offset;
         int index = GetNodeIndex(address, out offset);
         // Ranges over 1 MiB are copied to a temporary file instead of going through the cache
         // window.
-        if (size > 1048576)
+        if (size > Constants.BytesFileSizeThreshold)
         {
             long size2 = size;
             string path = TemporaryFile;
@@ -245,7 +245,7 @@ public class SBinaryWindow : IDisposable
             {
                 // For example, _size 3000, _reserve 3048 and an insert of 100 give a new _reserve
                 // of 5148. The new array gets the prefix, then the inserted bytes, then the tail.
-                _reserve = _size + bytes.Size + 2048;
+                _reserve = _size + bytes.Size + Constants.ReserveBufferSize;
                 var cache = new byte[_reserve];
                 Buffer.BlockCopy(_cache, 0, cache, 0, (int)address);
                 if (bytes.IsRawBytes)
@@ -464,7 +464,7 @@ public class SBinaryWindow : IDisposable
                 {
                     // For example, address 3000, 100 bytes and _reserve 3048 give a new _reserve
                     // of 5148.
-                    _reserve = address + bytes.Size + 2048;
+                    _reserve = address + bytes.Size + Constants.ReserveBufferSize;
                     var cache = new byte[_reserve];
                     Buffer.BlockCopy(_cache, 0, cache, 0, (int)address);
                     if (bytes.IsRawBytes)
@@ -633,7 +633,7 @@ public class SBinaryWindow : IDisposable
             long reserve = _size + 4096;
             if (reserve < _reserve)
             {
-                _reserve = reserve - 2048;
+                _reserve = reserve - Constants.ReserveBufferSize;
                 var cache = new byte[_reserve];
                 Buffer.BlockCopy(_cache, 0, cache, 0, (int)_size);
                 _cache = cache;
@@ -808,9 +808,9 @@ public class SBinaryWindow : IDisposable
             int size = _search.Length;
             // Windows of 262144 bytes overlap by size - 1 bytes, so a match across a window edge
             // is still found. For example, a 4-byte pattern steps by 262141.
-            for (long address = selection.StartPos + 1; (address + size) <= Size; address += (262144 - size + 1))
+            for (long address = selection.StartPos + 1; (address + size) <= Size; address += (Constants.BinaryWindowSize - size + 1))
             {
-                var bytes = GetBytes(address, 262144);
+                var bytes = GetBytes(address, Constants.BinaryWindowSize);
                 var index = QuickSearch(_search, bytes.Bytes, 0);
                 if (index >= 0)
                 {
@@ -855,10 +855,10 @@ public class SBinaryWindow : IDisposable
             // The first window ends size - 1 bytes after the caret, so it holds every match that
             // starts before it. Windows step backward, overlapping by size - 1 bytes. The start is
             // clamped at 0, and the loop ends after the window that starts there.
-            long address3 = Math.Max(0, selection.StartPos + size - 1 - 262144);
+            long address3 = Math.Max(0, selection.StartPos + size - 1 - Constants.BinaryWindowSize);
             while (address3 >= 0)
             {
-                var bytes = GetBytes(address3, 262144);
+                var bytes = GetBytes(address3, Constants.BinaryWindowSize);
                 int address = 0;
                 int address2 = -1;
                 while (true)
@@ -876,7 +876,7 @@ public class SBinaryWindow : IDisposable
                     return new Selection() { pos = address3 + address2, endPos = (address3 + address2 + size) };
                 }
                 if (address3 == 0) break;
-                address3 = Math.Max(0, address3 - (262144 - size + 1));
+                address3 = Math.Max(0, address3 - (Constants.BinaryWindowSize - size + 1));
             }
         }
         return null;
@@ -893,11 +893,11 @@ public class SBinaryWindow : IDisposable
     /// </summary>
     public long CopyStream(FileStream stream, FileStream ostream, long size)
     {
-        var buffer = new byte[1048576];
+        var buffer = new byte[Constants.BufferSize];
         long ret = 0;
         while (size > 0)
         {
-            int rsize = stream.Read(buffer, 0, (int)Math.Min(size, 1048576));
+            int rsize = stream.Read(buffer, 0, (int)Math.Min(size, Constants.BufferSize));
             if (rsize <= 0)
             {
                 break;
@@ -918,8 +918,8 @@ public class SBinaryWindow : IDisposable
         {
             // The window is aligned to 262144-byte blocks. For example, address 300000 with size
             // 100 gives address2 262144 and size2 262144.
-            var address2 = address / 262144 * 262144;
-            var size2 = (address + size + 262144 - 1) / 262144 * 262144 - address2;
+            var address2 = address / Constants.BinaryWindowSize * Constants.BinaryWindowSize;
+            var size2 = (address + size + Constants.BinaryWindowSize - 1) / Constants.BinaryWindowSize * Constants.BinaryWindowSize - address2;
             if (_isEdited || address2 != _cacheAddress || size2 != cacheSize)
             {
                 _cacheAddress = address2;
@@ -983,7 +983,7 @@ public class SBinaryWindow : IDisposable
                         long ret = 0;
                         using (var fs2 = new FileStream(path2, FileMode.Create, FileAccess.Write))
                         {
-                            ret = CopyStream(fs, fs2, 262144);
+                            ret = CopyStream(fs, fs2, Constants.BinaryWindowSize);
                         }
                         _nodes!.Insert(index, new Node(path2));
                         size -= ret;
@@ -1053,7 +1053,7 @@ public class SBinaryWindow : IDisposable
             Node node2 = _nodes[index + 1];
             // Adjacent chunks are merged while together they are at most 393216 bytes, so edits do
             // not leave many tiny chunks. The last chunk has no follower and is left alone.
-            if ((node1.Size + node2.Size) <= 262144 * 1.5)
+            if ((node1.Size + node2.Size) <= Constants.BinaryWindowSize * 1.5)
             {
                 string path = TemporaryFile;
                 using (var fs2 = new FileStream(path, FileMode.Create, FileAccess.Write))

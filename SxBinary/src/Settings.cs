@@ -54,7 +54,7 @@ namespace SxBinary
         /// Each step of the threshold is 64 MiB. For example, the default of 4 gives 4 × 64 MiB =
         /// 268,435,456 bytes.
         /// </summary>
-        public long OnMemorySizeThreshold => 64L * 1024 * 1024 * OnMemorySizeThresholdNo;
+        public long OnMemorySizeThreshold => Constants.OnMemorySizeThresholdBlock * OnMemorySizeThresholdNo;
 
         public bool BackupWhenSaving { get; set; }
 

@@ -162,7 +162,7 @@ namespace SxBinary
             // Each step is 64 MByte, so the list reads 64, 128, ... 512MByte. Only the position is
             // saved, never the text.
             for (int i = 1; i <= 8; i++)
-                _onMemorySize.Items.Add((i * 64).ToString() + "MByte");
+                _onMemorySize.Items.Add((i * Constants.OnMemorySizeThresholdBlockM).ToString() + "MByte");
             _exportSettingsP.Text = MainWindow.GetStr("Export the settings", "設定のエクスポート");
             _importSettingsP.Text = MainWindow.GetStr("Import the settings", "設定のインポート");
             _close.Content = MainWindow.GetStr("Close", "閉じる");
