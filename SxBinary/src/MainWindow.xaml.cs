@@ -170,7 +170,7 @@ namespace SxBinary
         private bool _isBigEndian;
 
         // ツールバー
-        private ToolBar[] _toobars = new ToolBar[3];
+        private ToolBar[] _toolbars = new ToolBar[3];
 
         // _tabのSelectionChangedを無視する
         private bool _ignoreTabChanged;
@@ -418,15 +418,15 @@ namespace SxBinary
             Left = _settings.Left;
             Height = _settings.Height;
 
-            _toobars[0] = _tool0;
-            _toobars[1] = _tool1;
-            _toobars[2] = _tool2;
+            _toolbars[0] = _tool0;
+            _toolbars[1] = _tool1;
+            _toolbars[2] = _tool2;
             // Saved states are matched to toolbars by position. Missing entries are created from
             // the Band and BandIndex in the XAML, so the list always covers every toolbar.
-            for (int i = 0; i < _toobars.Length; i++)
+            for (int i = 0; i < _toolbars.Length; i++)
             {
                 Settings.ToolBarState state;
-                ToolBar toolBar = _toobars[i];
+                ToolBar toolBar = _toolbars[i];
                 if (i >= _settings.ToolBarStates.Count)
                 {
                     state = new Settings.ToolBarState(toolBar.Band, toolBar.BandIndex);
@@ -688,10 +688,10 @@ namespace SxBinary
 
             // Written back by index, in the same _tool0, _tool1, _tool2 order as at load.
             // Window_Loaded guarantees the list holds at least three entries.
-            for (int i = 0; i < _toobars.Length; i++)
+            for (int i = 0; i < _toolbars.Length; i++)
             {
                 var state = _settings.ToolBarStates[i];
-                var toolBar = _toobars[i];
+                var toolBar = _toolbars[i];
                 state.band = toolBar.Band;
                 state.bandIndex = toolBar.BandIndex;
             }
@@ -953,7 +953,7 @@ namespace SxBinary
                 bool? result = dialog.ShowDialog();
                 // Cancel aborts the close even if a result was returned. Answering no closes
                 // without saving.
-                if (dialog.IsCacncel) return;
+                if (dialog.IsCancel) return;
 
                 if (result == true)
                 {
@@ -1481,7 +1481,7 @@ namespace SxBinary
 
             Output.Add(new ScriptOutputLine(message));
 
-            if (_settings.ShowOputputWhenErrorsOccurred)
+            if (_settings.ShowOutputWhenErrorsOccurred)
             {
                 ShowOutputDialog();
             }
@@ -1502,7 +1502,7 @@ namespace SxBinary
 
             Output.Add(new ScriptOutputLine(message, true));
 
-            if (_settings.ShowOputputWhenErrorsOccurred)
+            if (_settings.ShowOutputWhenErrorsOccurred)
             {
                 ShowOutputDialog();
             }
@@ -1541,7 +1541,7 @@ namespace SxBinary
                 Output.Add(new ScriptOutputLine(message, true));
             }
 
-            if (_settings.ShowOputputWhenErrorsOccurred)
+            if (_settings.ShowOutputWhenErrorsOccurred)
             {
                 ShowOutputDialog();
             }

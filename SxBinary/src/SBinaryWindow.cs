@@ -398,7 +398,7 @@ public class SBinaryWindow : IDisposable
                 _histories.DeleteLastHistory();
                 throw new IOException();
             }
-            CocatnateNextBlock(index2 - 1);
+            ConcatenateNextBlock(index2 - 1);
             // When the chunk was extended in place, path2 is the node's own file, which the next
             // delete removes.
             if (!bAdd)
@@ -411,7 +411,7 @@ public class SBinaryWindow : IDisposable
             // one.
             if (bNewFile && index > 0)
             {
-                CocatnateNextBlock(index - 1);
+                ConcatenateNextBlock(index - 1);
             }
             _size += bytes.Size;
             // Forces ReadCache to reload its window.
@@ -1045,7 +1045,7 @@ public class SBinaryWindow : IDisposable
         return index;
     }
 
-    private void CocatnateNextBlock(int index)
+    private void ConcatenateNextBlock(int index)
     {
         if ((index + 1) < _nodes!.Count)
         {

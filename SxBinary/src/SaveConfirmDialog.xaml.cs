@@ -37,7 +37,7 @@ namespace SxBinary
         /// Cancel and "Not save" both set DialogResult to false, so callers read this flag to tell
         /// "abort" from "discard changes".
         /// </summary>
-        public bool IsCacncel { get; set; }
+        public bool IsCancel { get; set; }
 
         /// <summary>
         /// Initialize sets DataContext here, and the button captions bind to this window's
@@ -66,7 +66,7 @@ namespace SxBinary
         }
 
         private void Cancel_Click(object sender, RoutedEventArgs e) {
-            IsCacncel = true;
+            IsCancel = true;
             DialogResult = false;
             Close();
         }

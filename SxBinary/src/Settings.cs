@@ -48,7 +48,7 @@ namespace SxBinary
 
         public int OnMemorySizeThresholdNo { get; set; }
 
-        public bool ShowOputputWhenErrorsOccurred { get; set; }
+        public bool ShowOutputWhenErrorsOccurred { get; set; }
 
         /// <summary>
         /// Each step of the threshold is 64 MiB. For example, the default of 4 gives 4 × 64 MiB =
@@ -79,7 +79,7 @@ namespace SxBinary
 
             OnMemorySizeThresholdNo = 4;
 
-            ShowOputputWhenErrorsOccurred = true;
+            ShowOutputWhenErrorsOccurred = true;
 
             BackupWhenSaving = true;
 
@@ -119,7 +119,7 @@ namespace SxBinary
                     ShowVerticalCursorLine = buffer.GetBool();
                     SearchHistoryMaxCount = buffer.GetInt();
                     OnMemorySizeThresholdNo = buffer.GetInt();
-                    ShowOputputWhenErrorsOccurred = buffer.GetBool();
+                    ShowOutputWhenErrorsOccurred = buffer.GetBool();
                     // The toolbar count and each band or index take one byte, so values above 255
                     // do not survive a save and reload.
                     int tbCount = buffer.GetByte();
@@ -162,7 +162,7 @@ namespace SxBinary
             buffer.PutBool(ShowVerticalCursorLine);
             buffer.PutInt(SearchHistoryMaxCount);
             buffer.PutInt(OnMemorySizeThresholdNo);
-            buffer.PutBool(ShowOputputWhenErrorsOccurred);
+            buffer.PutBool(ShowOutputWhenErrorsOccurred);
             int count = ToolBarStates.Count;
             buffer.PutByte((byte)count);
             foreach (var item in ToolBarStates) {

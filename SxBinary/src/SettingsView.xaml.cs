@@ -176,7 +176,7 @@ namespace SxBinary
             // Index 0 of this combo is threshold number 1 (64 MByte) and index 7 is number 8 (512
             // MByte). The setting holds the step number, not the byte count.
             _onMemorySize.SelectedIndex = _settings.OnMemorySizeThresholdNo - 1;
-            _showError.IsChecked = _settings.ShowOputputWhenErrorsOccurred;
+            _showError.IsChecked = _settings.ShowOutputWhenErrorsOccurred;
             _backup.IsChecked = _settings.BackupWhenSaving;
             ToolTip tt = new ToolTip();
 
@@ -269,7 +269,7 @@ namespace SxBinary
 
             DataContext = this;
 
-            SetupControlersPage2();
+            SetupControlsPage2();
         }
 
         /// <summary>
@@ -316,7 +316,7 @@ namespace SxBinary
             // Stores the step number 1..8, not megabytes; index 3 stores 4, which the items show
             // as 256MByte.
             _settings.OnMemorySizeThresholdNo = _onMemorySize.SelectedIndex + 1;
-            _settings.ShowOputputWhenErrorsOccurred = _showError.IsChecked.Value;
+            _settings.ShowOutputWhenErrorsOccurred = _showError.IsChecked.Value;
             _settings.BackupWhenSaving = _backup.IsChecked.Value;
             // Saving happens before the main window is told, so UpdateSettings reads the values
             // just stored.
@@ -427,12 +427,12 @@ namespace SxBinary
                                 // outside 5..100 or 1..8 map to indexes the combos do not have.
                                 _searchHistoryCount.SelectedIndex = _settings.SearchHistoryMaxCount - 5;
                                 _onMemorySize.SelectedIndex = _settings.OnMemorySizeThresholdNo - 1;
-                                _showError.IsChecked = _settings.ShowOputputWhenErrorsOccurred;
+                                _showError.IsChecked = _settings.ShowOutputWhenErrorsOccurred;
                                 _backup.IsChecked = _settings.BackupWhenSaving;
 
                                 // Also refreshes the script page and recompiles the scripts, since
                                 // the import may have replaced the scripts directory.
-                                SetupControlersPage2();
+                                SetupControlsPage2();
                                 SMessageBox.Info(MainWindow.GetStr("Imported the settings file '" + inPath + "'.", "設定ファイル\"" + inPath + "\"をインポートしました。")).ShowDialog();
                             }
                             else
@@ -479,7 +479,7 @@ namespace SxBinary
 
             int index = _tab.SelectedIndex;
             if (index == 1)
-                SetupControlersPage2();
+                SetupControlsPage2();
         }
 
         /// <summary>
@@ -643,7 +643,7 @@ namespace SxBinary
                     return;
                 }
                 cssys.SFiles.WriteTextFile(path, string.Empty, false, null);
-                SetupControlersPage2();
+                SetupControlsPage2();
             }
         }
 
@@ -671,7 +671,7 @@ namespace SxBinary
                         return;
                     }
                     File.Move(path, path2);
-                    SetupControlersPage2();
+                    SetupControlsPage2();
                 }
             }
         }
@@ -690,7 +690,7 @@ namespace SxBinary
                     if (SMessageBox.YesNo(MainWindow.GetStr("Are you sure to delete the script '" + name + "'?", "本当にスクリプト'" + name + "'を削除してもいいですか？")).ShowDialog().Value)
                     {
                         File.Delete(path);
-                        SetupControlersPage2();
+                        SetupControlsPage2();
                     }
                 }
             }
@@ -759,7 +759,7 @@ namespace SxBinary
         /// <summary>
         /// ページ2のコントロールを設定します。
         /// </summary>
-        private void SetupControlersPage2()
+        private void SetupControlsPage2()
         {
             _textEditor.Text = _settings.TextEditorPath;
             _textEditorOption.Text = _settings.TextEditorCommandLineOption;
@@ -775,13 +775,13 @@ namespace SxBinary
                 return FindFirstFileReturn.Continue;
             });
 
-            SetupControlerEnablesPage2();
+            SetupControlEnablesPage2();
         }
 
         /// <summary>
         /// ページ2のコントロール状態を設定します。
         /// </summary>
-        private void SetupControlerEnablesPage2()
+        private void SetupControlEnablesPage2()
         {
             // The list is rebuilt without a selection, so rename and delete stay disabled until an
             // item is selected again.
