@@ -181,7 +181,7 @@ namespace SxBinary
 
         // タイマー
         private Timer _timer;
-        private Timer _timer2;
+        private Timer _fileWatchTimer;
         private int _timerCount;
         private int _timerCountUpdate;
 
@@ -486,7 +486,7 @@ namespace SxBinary
                 }, null, 150, 150
             );
 
-            _timer2 = new Timer(
+            _fileWatchTimer = new Timer(
                 (obj) =>
                 {
                     STask.RunOnUIThread(() =>
@@ -501,7 +501,7 @@ namespace SxBinary
                                 // The timer is paused while the prompt is open, so a prompt per
                                 // tick cannot stack up. UpdateLastModified runs whether or not the
                                 // user reloads, so the same change is not reported twice.
-                                _timer2.Change(-1, -1);
+                                _fileWatchTimer.Change(-1, -1);
                                 if (SMessageBox.YesNo(GetStr(
                                         "The binary file '" + doc.Path +
                                         "' has been updated externally. Do you want to reload it?",
@@ -512,7 +512,7 @@ namespace SxBinary
                                 }
 
                                 doc.UpdateLastModified();
-                                _timer2.Change(Constants.ObserveChangingFileDuration, Constants.ObserveChangingFileDuration);
+                                _fileWatchTimer.Change(Constants.ObserveChangingFileDuration, Constants.ObserveChangingFileDuration);
                             }
                         }
                     });
@@ -554,8 +554,7 @@ namespace SxBinary
 
                             using (var sr = new StreamWriter(pipeClient))
                             {
-                                var args = Path.GetFullPath(_commandLineArgs[0]);
-                                sr.WriteLine(args);
+                                sr.WriteLine(Path.GetFullPath(_commandLineArgs[0]));
                             }
                         }
                         catch (TimeoutException)
@@ -1825,11 +1824,11 @@ namespace SxBinary
                 byte[] b = _edit.GetBytes(selection.pos, 1);
                 if (b != null)
                 {
-                    string big = System.Convert.ToString(b[0], 2);
+                    string bits = System.Convert.ToString(b[0], 2);
                     // Pads to 8 digits, for example 5 becomes "101" and then "00000101". The bit
                     // display ignores byte order.
-                    big = (new string('0', 8 - big.Length)) + big;
-                    _bits.Text = big;
+                    bits = (new string('0', 8 - bits.Length)) + bits;
+                    _bits.Text = bits;
                 }
                 else
                 {
@@ -1859,8 +1858,8 @@ namespace SxBinary
                 {
                     _strLength.Text = length.ToString();
                     _string.Text = str;
-                    string ss = byteLength != 1 ? "s" : "";
-                    _strByteLength.Content = $"({byteLength} byte{ss})";
+                    string plural = byteLength != 1 ? "s" : "";
+                    _strByteLength.Content = $"({byteLength} byte{plural})";
                     // The byte length is kept so that overwriting the string in Number_KeyDown
                     // replaces exactly this many bytes. An empty decode leaves the previous value
                     // in place.
@@ -2148,8 +2147,8 @@ namespace SxBinary
 
                 _strLength.Text = length.ToString();
                 _string.Text = str;
-                string ss = byteLength != 1 ? "s" : "";
-                _strByteLength.Content = $"({byteLength} byte{ss})";
+                string plural = byteLength != 1 ? "s" : "";
+                _strByteLength.Content = $"({byteLength} byte{plural})";
                 _stringByteSize = byteLength;
                 return;
             }
@@ -2268,7 +2267,7 @@ namespace SxBinary
             }
             else
             {
-                DocumentContent document = documentIndex >= 0 ? _documents[documentIndex] : null;
+                DocumentContent document = _documents[documentIndex];
                 bool isUpdated = document.IsUpdated;
 
                 // Save and Save As are enabled only for modified documents. The handlers check

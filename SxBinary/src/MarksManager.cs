@@ -167,12 +167,12 @@ namespace SxBinary
             _path = d.GetString();
             LastModified = d.GetLong();
 
-            int ml = d.GetInt();
-            for (int i = 0; i < ml; i++)
+            int markCount = d.GetInt();
+            for (int i = 0; i < markCount; i++)
             {
-                long ix = d.GetLong();
-                MarksHash.Add(ix);
-                Marks.Add(ix);
+                long mark = d.GetLong();
+                MarksHash.Add(mark);
+                Marks.Add(mark);
             }
             CharEncoding = (SBinaryEdit.Encodings)d.GetByte();
             BigEndian = d.GetBool();
@@ -220,8 +220,8 @@ namespace SxBinary
             _marks.Clear();
             var d = new ByteBuffer(r);
             ExpireDays = d.GetLong();
-            int nm = d.GetInt();
-            for (int i = 0; i < nm; i++)
+            int nodeCount = d.GetInt();
+            for (int i = 0; i < nodeCount; i++)
             {
                 var n = new MarksNode();
                 n.Load(d);
@@ -237,19 +237,19 @@ namespace SxBinary
             // The count has to come before the nodes, so it is taken in a first pass. Both filters
             // must match, or Load will read wrongly.
             int n = 0;
-            foreach (MarksNode i in _marks.Values)
+            foreach (MarksNode node in _marks.Values)
             {
-                if (i.Path.Length > 0 && !i.Path.StartsWith(Constants.NewDocumentPrefix))
+                if (node.Path.Length > 0 && !node.Path.StartsWith(Constants.NewDocumentPrefix))
                 {
                     n++;
                 }
             }
             d.PutInt(n);
-            foreach (MarksNode i in _marks.Values)
+            foreach (MarksNode node in _marks.Values)
             {
-                if (i.Path.Length > 0 && !i.Path.StartsWith(Constants.NewDocumentPrefix))
+                if (node.Path.Length > 0 && !node.Path.StartsWith(Constants.NewDocumentPrefix))
                 {
-                    i.Save(d);
+                    node.Save(d);
                 }
             }
             return SFiles.WriteBinaryFile(path, d.ToArray());
@@ -311,11 +311,11 @@ namespace SxBinary
             // days, the cutoff is 7.776e13 ticks back.
             long eTime = DateTime.Now.Ticks - Constants.OneDayTicks * ExpireDays;
             List<string> removed = new List<string>();
-            foreach (MarksNode i in _marks.Values)
+            foreach (MarksNode node in _marks.Values)
             {
-                if (i.LastModified < eTime)
+                if (node.LastModified < eTime)
                 {
-                    removed.Add(i.Path);
+                    removed.Add(node.Path);
                 }
             }
             foreach (string remove in removed)

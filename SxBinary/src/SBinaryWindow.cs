@@ -340,7 +340,7 @@ public class SBinaryWindow : IDisposable
                         CopyStream(fs, fs2, bytes.Size);
                         fs.Close();
                     }
-                    fs2.Write(riseBytes!, 0, riseBytes.Length);
+                    fs2.Write(riseBytes, 0, riseBytes.Length);
                 }
                 bAdd = true;
             }
@@ -741,9 +741,9 @@ public class SBinaryWindow : IDisposable
     {
         // Edits made while this flag is set add no history entries.
         _historyIgnore = true;
-        var flag = _histories.Undo(selection);
+        var undone = _histories.Undo(selection);
         _historyIgnore = false;
-        return flag;
+        return undone;
     }
 
     public void Redo(Selection selection)

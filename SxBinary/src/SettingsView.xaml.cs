@@ -529,8 +529,8 @@ namespace SxBinary
                 if (fileNames.Length == 1)
                 {
                     //ファイルのパスがデータとして渡されたので、コピーする
-                    var path = Path.GetExtension(fileNames[0]).ToLower();
-                    if (path == ".exe" || path == ".lnk")
+                    var extension = Path.GetExtension(fileNames[0]).ToLower();
+                    if (extension == ".exe" || extension == ".lnk")
                     {
                         e.Effects = DragDropEffects.Copy;
                         e.Handled = true;
