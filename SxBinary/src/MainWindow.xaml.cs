@@ -170,7 +170,7 @@ namespace SxBinary
         private bool _isBigEndian;
 
         // ツールバー
-        private ToolBar[] _toobars = new ToolBar[3];
+        private ToolBar[] _toolbars = new ToolBar[3];
 
         // _tabのSelectionChangedを無視する
         private bool _ignoreTabChanged;
@@ -181,7 +181,7 @@ namespace SxBinary
 
         // タイマー
         private Timer _timer;
-        private Timer _timer2;
+        private Timer _fileWatchTimer;
         private int _timerCount;
         private int _timerCountUpdate;
 
@@ -343,7 +343,7 @@ namespace SxBinary
             _edit.OnSearch += Search_Do;
             _searchAdorner = new ControlAdorner(_search, true, false);
             var tb = WpfResource.LoadXamlControlTemplate<Border>(
-                Resource.Uri(TemporaryDirectoryName, "resources/Template.xaml"),
+                Resource.Uri(Constants.ApplicationName, "resources/Template.xaml"),
                 "search_adorner", this);
             _searchAdornerText = (TextBlock)VisualTreeUtil.FindFirstChild(tb, typeof(TextBlock));
             _searchAdorner.Content = tb;
@@ -418,15 +418,15 @@ namespace SxBinary
             Left = _settings.Left;
             Height = _settings.Height;
 
-            _toobars[0] = _tool0;
-            _toobars[1] = _tool1;
-            _toobars[2] = _tool2;
+            _toolbars[0] = _tool0;
+            _toolbars[1] = _tool1;
+            _toolbars[2] = _tool2;
             // Saved states are matched to toolbars by position. Missing entries are created from
             // the Band and BandIndex in the XAML, so the list always covers every toolbar.
-            for (int i = 0; i < _toobars.Length; i++)
+            for (int i = 0; i < _toolbars.Length; i++)
             {
                 Settings.ToolBarState state;
-                ToolBar toolBar = _toobars[i];
+                ToolBar toolBar = _toolbars[i];
                 if (i >= _settings.ToolBarStates.Count)
                 {
                     state = new Settings.ToolBarState(toolBar.Band, toolBar.BandIndex);
@@ -486,7 +486,7 @@ namespace SxBinary
                 }, null, 150, 150
             );
 
-            _timer2 = new Timer(
+            _fileWatchTimer = new Timer(
                 (obj) =>
                 {
                     STask.RunOnUIThread(() =>
@@ -501,7 +501,7 @@ namespace SxBinary
                                 // The timer is paused while the prompt is open, so a prompt per
                                 // tick cannot stack up. UpdateLastModified runs whether or not the
                                 // user reloads, so the same change is not reported twice.
-                                _timer2.Change(-1, -1);
+                                _fileWatchTimer.Change(-1, -1);
                                 if (SMessageBox.YesNo(GetStr(
                                         "The binary file '" + doc.Path +
                                         "' has been updated externally. Do you want to reload it?",
@@ -512,11 +512,11 @@ namespace SxBinary
                                 }
 
                                 doc.UpdateLastModified();
-                                _timer2.Change(1500, 1500);
+                                _fileWatchTimer.Change(Constants.ObserveChangingFileDuration, Constants.ObserveChangingFileDuration);
                             }
                         }
                     });
-                }, null, 1500, 1500
+                }, null, Constants.ObserveChangingFileDuration, Constants.ObserveChangingFileDuration
             );
 
             EnableToolbarButtons();
@@ -544,7 +544,7 @@ namespace SxBinary
                 if (_commandLineArgs.Length == 1)
                 {
                     // パイプで開くよう伝え、終了する
-                    using (var pipeClient = new NamedPipeClientStream("IXLETO-SxBinary-Pipe"))
+                    using (var pipeClient = new NamedPipeClientStream(Constants.ApplicationPipName))
                     {
                         try
                         {
@@ -554,8 +554,7 @@ namespace SxBinary
 
                             using (var sr = new StreamWriter(pipeClient))
                             {
-                                var args = Path.GetFullPath(_commandLineArgs[0]);
-                                sr.WriteLine(args);
+                                sr.WriteLine(Path.GetFullPath(_commandLineArgs[0]));
                             }
                         }
                         catch (TimeoutException)
@@ -688,10 +687,10 @@ namespace SxBinary
 
             // Written back by index, in the same _tool0, _tool1, _tool2 order as at load.
             // Window_Loaded guarantees the list holds at least three entries.
-            for (int i = 0; i < _toobars.Length; i++)
+            for (int i = 0; i < _toolbars.Length; i++)
             {
                 var state = _settings.ToolBarStates[i];
-                var toolBar = _toobars[i];
+                var toolBar = _toolbars[i];
                 state.band = toolBar.Band;
                 state.bandIndex = toolBar.BandIndex;
             }
@@ -735,7 +734,7 @@ namespace SxBinary
         {
             // The width is fixed at 680 to match the XAML. Only the height can change, and only
             // the height is saved.
-            Width = 680;
+            Width = Constants.WindowWidth;
             if (!IsLocationChanging && _structureWindow is not null)
                 _structureWindow.Height = Height;
 
@@ -953,7 +952,7 @@ namespace SxBinary
                 bool? result = dialog.ShowDialog();
                 // Cancel aborts the close even if a result was returned. Answering no closes
                 // without saving.
-                if (dialog.IsCacncel) return;
+                if (dialog.IsCancel) return;
 
                 if (result == true)
                 {
@@ -1031,7 +1030,7 @@ namespace SxBinary
             {
                 // The path is only a file name with no directory. Numbers increase and are never
                 // reused within a session.
-                _edit.New($"NewBinary{_newFileNumber++}.bin");
+                _edit.New($"{Constants.NewDocumentPrefix}{_newFileNumber++}.bin");
                 _edit.IsReadOnly = false;
                 _edit.NotifyMoveCursor();
                 DocumentContent document = _edit.Document;
@@ -1064,7 +1063,7 @@ namespace SxBinary
                 DocumentContent document = _documents[index];
                 // Any document whose file name starts with "NewBinary", including one loaded from
                 // disk, is routed to Save As.
-                if (Path.GetFileNameWithoutExtension(document.Path).StartsWith("NewBinary"))
+                if (Path.GetFileNameWithoutExtension(document.Path).StartsWith(Constants.NewDocumentPrefix))
                 {
                     // 新規ファイルは名前を付けて保存
                     ToolbarBtn_Click(_saveasbtn, e);
@@ -1353,7 +1352,7 @@ namespace SxBinary
                 try
                 {
                     pipeServer = new NamedPipeServerStream(
-                        "IXLETO-SxBinary-Pipe", PipeDirection.InOut, 1);
+                        Constants.ApplicationPipName, PipeDirection.InOut, 1);
                     // loop is shared with the callback below, so it is reset here before each new
                     // wait.
                     loop = true;
@@ -1473,7 +1472,7 @@ namespace SxBinary
         {
             // The list is trimmed before adding, so it tops out at 513 lines: at 513 one is
             // removed and the new one makes 513 again.
-            if (Output.Count > 512)
+            if (Output.Count > Constants.OutputMaximumLines)
             {
                 // 最初の行を削る
                 Output.RemoveAt(0);
@@ -1481,7 +1480,7 @@ namespace SxBinary
 
             Output.Add(new ScriptOutputLine(message));
 
-            if (_settings.ShowOputputWhenErrorsOccurred)
+            if (_settings.ShowOutputWhenErrorsOccurred)
             {
                 ShowOutputDialog();
             }
@@ -1494,7 +1493,7 @@ namespace SxBinary
         /// </summary>
         internal void Warning(string message)
         {
-            if (Output.Count > 512)
+            if (Output.Count > Constants.OutputMaximumLines)
             {
                 // 最初の行を削る
                 Output.RemoveAt(0);
@@ -1502,7 +1501,7 @@ namespace SxBinary
 
             Output.Add(new ScriptOutputLine(message, true));
 
-            if (_settings.ShowOputputWhenErrorsOccurred)
+            if (_settings.ShowOutputWhenErrorsOccurred)
             {
                 ShowOutputDialog();
             }
@@ -1515,7 +1514,7 @@ namespace SxBinary
         /// </summary>
         internal void Error(string message)
         {
-            if (Output.Count > 512)
+            if (Output.Count > Constants.OutputMaximumLines)
             {
                 // 最初の行を削る
                 Output.RemoveAt(0);
@@ -1541,7 +1540,7 @@ namespace SxBinary
                 Output.Add(new ScriptOutputLine(message, true));
             }
 
-            if (_settings.ShowOputputWhenErrorsOccurred)
+            if (_settings.ShowOutputWhenErrorsOccurred)
             {
                 ShowOutputDialog();
             }
@@ -1644,7 +1643,7 @@ namespace SxBinary
             else if (sender == _strLength || sender == _string)
             {
                 Selection selection = _edit.Selection;
-                int count = 1024 * 8;
+                int count = Constants.StringBoxSize;
                 if (selection.IsSelected)
                 {
                     count = (int)(selection.EndPos - selection.StartPos);
@@ -1825,11 +1824,11 @@ namespace SxBinary
                 byte[] b = _edit.GetBytes(selection.pos, 1);
                 if (b != null)
                 {
-                    string big = System.Convert.ToString(b[0], 2);
+                    string bits = System.Convert.ToString(b[0], 2);
                     // Pads to 8 digits, for example 5 becomes "101" and then "00000101". The bit
                     // display ignores byte order.
-                    big = (new string('0', 8 - big.Length)) + big;
-                    _bits.Text = big;
+                    bits = (new string('0', 8 - bits.Length)) + bits;
+                    _bits.Text = bits;
                 }
                 else
                 {
@@ -1842,7 +1841,7 @@ namespace SxBinary
                 Selection s = _edit.Selection;
                 // With no selection, at most 8192 bytes are decoded. Values_GotFocus uses the same
                 // limit.
-                int count = 1024 * 8;
+                int count = Constants.StringBoxSize;
                 if (s.IsSelected)
                 {
                     count = (int)(s.EndPos - s.StartPos);
@@ -1859,8 +1858,8 @@ namespace SxBinary
                 {
                     _strLength.Text = length.ToString();
                     _string.Text = str;
-                    string ss = byteLength != 1 ? "s" : "";
-                    _strByteLength.Content = $"({byteLength} byte{ss})";
+                    string plural = byteLength != 1 ? "s" : "";
+                    _strByteLength.Content = $"({byteLength} byte{plural})";
                     // The byte length is kept so that overwriting the string in Number_KeyDown
                     // replaces exactly this many bytes. An empty decode leaves the previous value
                     // in place.
@@ -2076,7 +2075,7 @@ namespace SxBinary
             {
                 if (text == "----") return string.Empty;
                 // The length field accepts 1 to 4096 characters.
-                if (v < 1 || v > 4096) return GetStr("Value is out of range.", "値が範囲外です");
+                if (v < 1 || v > Constants.StringBoxLength) return GetStr("Value is out of range.", "値が範囲外です");
                 return null;
             };
             _strLength.KeyDown += Number_KeyDown;
@@ -2148,8 +2147,8 @@ namespace SxBinary
 
                 _strLength.Text = length.ToString();
                 _string.Text = str;
-                string ss = byteLength != 1 ? "s" : "";
-                _strByteLength.Content = $"({byteLength} byte{ss})";
+                string plural = byteLength != 1 ? "s" : "";
+                _strByteLength.Content = $"({byteLength} byte{plural})";
                 _stringByteSize = byteLength;
                 return;
             }
@@ -2268,7 +2267,7 @@ namespace SxBinary
             }
             else
             {
-                DocumentContent document = documentIndex >= 0 ? _documents[documentIndex] : null;
+                DocumentContent document = _documents[documentIndex];
                 bool isUpdated = document.IsUpdated;
 
                 // Save and Save As are enabled only for modified documents. The handlers check
@@ -2527,7 +2526,7 @@ namespace SxBinary
             // only 524288 bytes. With minSize of exactly 1 MiB, the first chunk is compared whole,
             // and a second pass with size 0 ends the loop.
             var minSize = Math.Min(window1.Size, window2.Size);
-            byte[] buf1 = new byte[1024 * 1024]; // 作業用容量
+            byte[] buf1 = new byte[Constants.BufferSize]; // 作業用容量
             byte[] buf2 = new byte[buf1.Length]; // 作業用容量
             bool isMatch = true;
             {
