@@ -169,7 +169,7 @@ public class Histories
     /// A replaced selection is a delete followed by an insert or an overwrite. This joins the two
     /// last records so that they are undone and redone as one step.
     /// </summary>
-    public void ConcatnateDeleteAndInsertOrOver()
+    public void ConcatenateDeleteAndInsertOrOver()
     {
         int count = _undo.Count;
         if (count >= 2 && _undo[count - 2].Kind == History.Kinds.Delete && _undo[count - 1].Kind != History.Kinds.Delete)

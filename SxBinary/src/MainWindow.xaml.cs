@@ -201,7 +201,7 @@ namespace SxBinary
         private byte[] _searchBytes;
 
         // 比較
-        private SBinaryCommapreTo _compareTo;
+        private SBinaryCompareTo _compareTo;
 
         // 比較中のファイルパス
         private HashSet<string> _comparePaths = new HashSet<string>();
@@ -2605,7 +2605,7 @@ namespace SxBinary
                 }
             }
 
-            _compareTo = new SBinaryCommapreTo(path1, window1, path2, window2);
+            _compareTo = new SBinaryCompareTo(path1, window1, path2, window2);
             _comparePaths.Clear();
             _comparePaths.Add(path1);
             _comparePaths.Add(path2);

@@ -66,10 +66,10 @@ public class SBinaryEdit : Control, IDisposable
     private long _markLength;
     private long _pressAddress;
     private byte[] _search;
-    private SBinaryCommapreTo _compareTo;
+    private SBinaryCompareTo _compareTo;
     // The last pair given, kept while compare mode is off for another document, so that a reload
     // can hand it the new window.
-    private SBinaryCommapreTo _lastCompareTo;
+    private SBinaryCompareTo _lastCompareTo;
     private bool _showCursorLine;
     private bool _showCursorVerticalLine;
 
@@ -334,7 +334,7 @@ public class SBinaryEdit : Control, IDisposable
             window.InsertBytes(new SBytes(bytes, 0, bytes.Length, false), address);
             if (replace)
             {
-                window.ConcatnateDeleteAndInsertOrOver();
+                window.ConcatenateDeleteAndInsertOrOver();
             }
         }
         Edited(address);
@@ -526,7 +526,7 @@ public class SBinaryEdit : Control, IDisposable
     /// Compare mode: the bytes that differ from the other window of the pair are highlighted while
     /// the shown document is one of the pair. null turns it off.
     /// </summary>
-    public void SetWindowCompareTo(SBinaryCommapreTo compareTo, string path)
+    public void SetWindowCompareTo(SBinaryCompareTo compareTo, string path)
     {
         _compareTo = compareTo;
         _lastCompareTo = compareTo ?? _lastCompareTo;

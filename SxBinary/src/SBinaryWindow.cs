@@ -1134,9 +1134,9 @@ public class SBinaryWindow : IDisposable
         return -1;
     }
 
-    internal void ConcatnateDeleteAndInsertOrOver()
+    internal void ConcatenateDeleteAndInsertOrOver()
     {
-        _histories.ConcatnateDeleteAndInsertOrOver();
+        _histories.ConcatenateDeleteAndInsertOrOver();
     }
 
     public void Dispose()

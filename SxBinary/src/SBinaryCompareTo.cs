@@ -6,9 +6,9 @@ namespace SxBinary;
 /// The two documents being compared, their windows keyed by path. The editor showing one of them
 /// highlights the bytes that differ from the other.
 /// </summary>
-public class SBinaryCommapreTo
+public class SBinaryCompareTo
 {
-    public SBinaryCommapreTo(string path1, SBinaryWindow window1, string path2, SBinaryWindow window2)
+    public SBinaryCompareTo(string path1, SBinaryWindow window1, string path2, SBinaryWindow window2)
     {
         Windows.Add(path1, window1);
         Windows.Add(path2, window2);
