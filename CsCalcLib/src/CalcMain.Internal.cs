@@ -47,9 +47,9 @@ namespace CsCalcLib
         // conversion error.
         OutError("A date value convert error.");
       }
-      catch (System.Exception e)
+      catch (System.Exception ex)
       {
-        OutError("A parse exception '" + e.Message + "' is occurred.");
+        OutError("A parse exception '" + ex.Message + "' is occurred.");
       }
       // An error recorded by the parser fails the parse even if a Result was set.
       if (Result == null || _error != null)

@@ -103,14 +103,14 @@ namespace CsCalcLib
     }
     public void AddVariable(string id, string v, bool isSetByProgram = true)
     {
-      var ivalue = new IValue(id, v, isSetByProgram);
+      var value = new IValue(id, v, isSetByProgram);
       // Program-set strings follow the duplicate rule; user-assigned ones silently replace any
       // existing entry, even a program-set one.
-      if (isSetByProgram) _variables.Add(id, ivalue);
+      if (isSetByProgram) _variables.Add(id, value);
       else
       {
-        if (_variables.ContainsKey(id)) _variables[id] = ivalue;
-        else _variables.Add(id, ivalue);
+        if (_variables.ContainsKey(id)) _variables[id] = value;
+        else _variables.Add(id, value);
       }
     }
     public void AddVariable(string id, System.Func<string, object> action)
@@ -133,8 +133,8 @@ namespace CsCalcLib
       // Materialised with ToList so removing entries does not invalidate the enumeration over the
       // dictionary.
       var ids = _variables.Where(v => v.Value.IsSetByProgram == false).Select(v => v.Key).ToList();
-      foreach(string s in ids)
-        _variables.Remove(s);
+      foreach(string id in ids)
+        _variables.Remove(id);
     }
 
     // Calculate
@@ -198,7 +198,7 @@ namespace CsCalcLib
 
       scanner.SetSource(expression, 0);
 
-      var li = new List<Token>();
+      var ret = new List<Token>();
 
       bool isEnd = false;
       while (isEnd == false)
@@ -207,78 +207,78 @@ namespace CsCalcLib
         switch (yylex)
         {
           case Tokens.VALUE:
-            li.Add(new Token(TokenType.Value, scanner.yylval.str));
+            ret.Add(new Token(TokenType.Value, scanner.yylval.str));
             break;
           case Tokens.DATE:
-            li.Add(new Token(TokenType.Date, scanner.yylval.str));
+            ret.Add(new Token(TokenType.Date, scanner.yylval.str));
             break;
           case Tokens.ID:
           case Tokens.UID:
-            li.Add(new Token(TokenType.Id, scanner.yylval.str));
+            ret.Add(new Token(TokenType.Id, scanner.yylval.str));
             break;
           case Tokens.PL: // +
-            li.Add(new Token(TokenType.Operation, "+"));
+            ret.Add(new Token(TokenType.Operation, "+"));
             break;
           case Tokens.MI: // -
-            li.Add(new Token(TokenType.Operation, "-"));
+            ret.Add(new Token(TokenType.Operation, "-"));
             break;
           case Tokens.MUL: // *
             // Characters 34 and 39 are substituted for '*' and '/' when SpecialMulDivChar is on.
-            li.Add(new Token(TokenType.Operation, SpecialMulDivChar ? (char)34 + "" : "*"));
+            ret.Add(new Token(TokenType.Operation, SpecialMulDivChar ? (char)34 + "" : "*"));
             break;
           case Tokens.DIV: // /
-            li.Add(new Token(TokenType.Operation, SpecialMulDivChar ? (char)39 + "" : "/"));
+            ret.Add(new Token(TokenType.Operation, SpecialMulDivChar ? (char)39 + "" : "/"));
             break;
           case Tokens.MOD: // %
-            li.Add(new Token(TokenType.Operation, "%"));
+            ret.Add(new Token(TokenType.Operation, "%"));
             break;
           case Tokens.BNOT: // ~
-            li.Add(new Token(TokenType.Operation, "~"));
+            ret.Add(new Token(TokenType.Operation, "~"));
             break;
           case Tokens.XOR: // ^
-            li.Add(new Token(TokenType.Operation, "^"));
+            ret.Add(new Token(TokenType.Operation, "^"));
             break;
           case Tokens.SHL: // <<
-            li.Add(new Token(TokenType.Operation, "<<"));
+            ret.Add(new Token(TokenType.Operation, "<<"));
             break;
           case Tokens.SHR: // >>
-            li.Add(new Token(TokenType.Operation, ">>"));
+            ret.Add(new Token(TokenType.Operation, ">>"));
             break;
           case Tokens.AND: // &
-            li.Add(new Token(TokenType.Operation, "&"));
+            ret.Add(new Token(TokenType.Operation, "&"));
             break;
           case Tokens.OR: // |
-            li.Add(new Token(TokenType.Operation, "|"));
+            ret.Add(new Token(TokenType.Operation, "|"));
             break;
           case Tokens.EXP: // `
-            li.Add(new Token(TokenType.Operation, "`"));
+            ret.Add(new Token(TokenType.Operation, "`"));
             break;
           case Tokens.NOT: // !
-            li.Add(new Token(TokenType.Operation, "!"));
+            ret.Add(new Token(TokenType.Operation, "!"));
             break;
           case Tokens.AL: // (
-            li.Add(new Token(TokenType.Other, "("));
+            ret.Add(new Token(TokenType.Other, "("));
             break;
           case Tokens.AR: // )
-            li.Add(new Token(TokenType.Other, ")"));
+            ret.Add(new Token(TokenType.Other, ")"));
             break;
           case Tokens.COMMA: // ,
-            li.Add(new Token(TokenType.Other, ","));
+            ret.Add(new Token(TokenType.Other, ","));
             break;
           case Tokens.UD: // _
-            li.Add(new Token(TokenType.Other, "_"));
+            ret.Add(new Token(TokenType.Other, "_"));
             break;
           case Tokens.AT: // @
-            li.Add(new Token(TokenType.Other, "@"));
+            ret.Add(new Token(TokenType.Other, "@"));
             break;
           case Tokens.SHARP: // #
-            li.Add(new Token(TokenType.Other, "#"));
+            ret.Add(new Token(TokenType.Other, "#"));
             break;
           case Tokens.ASSIGN: // =
-            li.Add(new Token(TokenType.Other, "="));
+            ret.Add(new Token(TokenType.Other, "="));
             break;
           case Tokens.UNKNOWN:
-            li.Add(new Token(TokenType.Unknown, scanner.yylval.str));
+            ret.Add(new Token(TokenType.Unknown, scanner.yylval.str));
             break;
           // Any token not listed, including end of input, stops the scan, so later text is not
           // tokenised.
@@ -288,7 +288,7 @@ namespace CsCalcLib
         }
       }
 
-      return li.ToArray();
+      return ret.ToArray();
     }
   }
 }

@@ -46,12 +46,12 @@ namespace CsCalcLib
         {
           if (Action != null)
           {
-            object res = Action(Id);
+            object value = Action(Id);
 
-            SCValue val = SystemFunctions.Function.ConvertReturnValue(res);
-            if (val == null) throw new System.InvalidOperationException($"The '{Id}' variable's action return value type '{res.GetType().FullName}' is illegal.");
+            SCValue scValue = SystemFunctions.Function.ConvertReturnValue(value);
+            if (scValue == null) throw new System.InvalidOperationException($"The '{Id}' variable's action return value type '{value.GetType().FullName}' is illegal.");
 
-            return val;
+            return scValue;
           }
           else
             return Value;
@@ -65,22 +65,22 @@ namespace CsCalcLib
     /// </summary>
     internal class IVariablesEnumerator : IEnumerator<KeyValuePair<string, SCValue>>, IEnumerable<KeyValuePair<string, SCValue>>
     {
-      private IValue[] _variavbles;
+      private IValue[] _variables;
       private int _index;
       private KeyValuePair<string, SCValue> _current;
 
-      public IVariablesEnumerator(Dictionary<string, IValue> variavbles,
+      public IVariablesEnumerator(Dictionary<string, IValue> variables,
             bool assignedOnly)
       {
         // Only user-assigned entries (IsSetByProgram false) are kept; the array is a snapshot
         // taken at construction.
         if (assignedOnly)
         {
-          _variavbles = variavbles.Select(v => v.Value).Where(v => v.IsSetByProgram == false).ToArray();
+          _variables = variables.Select(v => v.Value).Where(v => v.IsSetByProgram == false).ToArray();
         }
         else
         {
-          _variavbles = variavbles.Select(v => v.Value).ToArray();
+          _variables = variables.Select(v => v.Value).ToArray();
         }
       }
 
@@ -104,12 +104,12 @@ namespace CsCalcLib
 
       public bool MoveNext()
       {
-        if (_index < _variavbles.Length)
+        if (_index < _variables.Length)
         {
-          IValue val = _variavbles[_index++];
+          IValue variable = _variables[_index++];
           // Reads the stored Value, not ActualValue, so callback variables appear with a null
           // value here.
-          _current = new KeyValuePair<string, SCValue>(val.Id, val.Value);
+          _current = new KeyValuePair<string, SCValue>(variable.Id, variable.Value);
           return true;
         }
         else
@@ -149,9 +149,9 @@ namespace CsCalcLib
       /// </summary>
       public Token(string serialString)
       {
-        string[] sa = serialString.Split(':', 2);
-        this.type = (TokenType)int.Parse(sa[0]);
-        this.token = sa[1];
+        string[] parts = serialString.Split(':', 2);
+        this.type = (TokenType)int.Parse(parts[0]);
+        this.token = parts[1];
       }
       public string ToSerialString()
       {

@@ -159,18 +159,18 @@ namespace CsCalcLib
 		{
 			CurrentSemanticValue.v = main.GetVariable(ValueStack[ValueStack.Depth-1].str);
 		}
-		catch (InvalidOperationException e)
+		catch (InvalidOperationException ex)
 		{
-			main.OutError(e.Message);
+			main.OutError(ex.Message);
 			YYAbort();
 		}
 
 		if (CurrentSemanticValue.v == null)
 		{
-            SystemFunctions.Function f = SystemFunctions.GetFunction("__" + ValueStack[ValueStack.Depth-1].str, 0);
-			if (f != null)
+            SystemFunctions.Function func = SystemFunctions.GetFunction("__" + ValueStack[ValueStack.Depth-1].str, 0);
+			if (func != null)
 			{
-				CurrentSemanticValue.v = f.Call(main, new SCValue[]{});
+				CurrentSemanticValue.v = func.Call(main, new SCValue[]{});
 				if (CurrentSemanticValue.v == null)
 				{
 					YYAbort();
@@ -186,8 +186,8 @@ namespace CsCalcLib
           break;
         case 11: // val -> expr, postid
 {
-	string fstr = ValueStack[ValueStack.Depth-1].str.ToLower();
-	SystemFunctions.Function func = SystemFunctions.GetFunction(fstr, 1);
+	string name = ValueStack[ValueStack.Depth-1].str.ToLower();
+	SystemFunctions.Function func = SystemFunctions.GetFunction(name, 1);
 	if (func != null)
 	{
 		CurrentSemanticValue.v = func.Call(main, new SCValue[]{ValueStack[ValueStack.Depth-2].v});
@@ -198,7 +198,7 @@ namespace CsCalcLib
 	}
 	else
 	{
-		main.OutError("No function named '" + fstr + "' is found.");
+		main.OutError("No function named '" + name + "' is found.");
 	    YYAbort();
 	}
 }
@@ -373,9 +373,9 @@ namespace CsCalcLib
 		YYAbort();
 	}
 
-	long l1 = ValueStack[ValueStack.Depth-3].v.Long;
-	long l2 = ValueStack[ValueStack.Depth-1].v.Long;
-	CurrentSemanticValue.v = new SCValue(l1 ^ l2);
+	long leftValue = ValueStack[ValueStack.Depth-3].v.Long;
+	long rightValue = ValueStack[ValueStack.Depth-1].v.Long;
+	CurrentSemanticValue.v = new SCValue(leftValue ^ rightValue);
 }
           break;
         case 27: // expr -> expr, '<', expr
@@ -386,9 +386,9 @@ namespace CsCalcLib
 		YYAbort();
 	}
 
-	long l1 = ValueStack[ValueStack.Depth-3].v.Long;
+	long leftValue = ValueStack[ValueStack.Depth-3].v.Long;
 	int shift = (int)ValueStack[ValueStack.Depth-1].v.Long;
-	CurrentSemanticValue.v = new SCValue(l1 << shift);
+	CurrentSemanticValue.v = new SCValue(leftValue << shift);
 }
           break;
         case 28: // expr -> expr, '>', expr
@@ -399,9 +399,9 @@ namespace CsCalcLib
 		YYAbort();
 	}
 
-	long l1 = ValueStack[ValueStack.Depth-3].v.Long;
+	long leftValue = ValueStack[ValueStack.Depth-3].v.Long;
 	int shift = (int)ValueStack[ValueStack.Depth-1].v.Long;
-	CurrentSemanticValue.v = new SCValue(l1 >> shift);
+	CurrentSemanticValue.v = new SCValue(leftValue >> shift);
 }
           break;
         case 29: // expr -> expr, '&', expr
@@ -412,9 +412,9 @@ namespace CsCalcLib
 		YYAbort();
 	}
 
-	long l1 = ValueStack[ValueStack.Depth-3].v.Long;
-	long l2 = ValueStack[ValueStack.Depth-1].v.Long;
-	CurrentSemanticValue.v = new SCValue(l1 & l2);
+	long leftValue = ValueStack[ValueStack.Depth-3].v.Long;
+	long rightValue = ValueStack[ValueStack.Depth-1].v.Long;
+	CurrentSemanticValue.v = new SCValue(leftValue & rightValue);
 }
           break;
         case 30: // expr -> expr, '|', expr
@@ -425,9 +425,9 @@ namespace CsCalcLib
 		YYAbort();
 	}
 
-	long l1 = ValueStack[ValueStack.Depth-3].v.Long;
-	long l2 = ValueStack[ValueStack.Depth-1].v.Long;
-	CurrentSemanticValue.v = new SCValue(l1 | l2);
+	long leftValue = ValueStack[ValueStack.Depth-3].v.Long;
+	long rightValue = ValueStack[ValueStack.Depth-1].v.Long;
+	CurrentSemanticValue.v = new SCValue(leftValue | rightValue);
 }
           break;
         case 31: // expr -> expr, '`', expr
@@ -438,9 +438,9 @@ namespace CsCalcLib
 		YYAbort();
 	}
 
-	decimal d1 = ValueStack[ValueStack.Depth-3].v.Decimal;
-	decimal d2 = ValueStack[ValueStack.Depth-1].v.Decimal;
-	CurrentSemanticValue.v = new SCValue(DecimalMath.DecimalEx.Pow(d1, d2));
+	decimal leftValue = ValueStack[ValueStack.Depth-3].v.Decimal;
+	decimal rightValue = ValueStack[ValueStack.Depth-1].v.Decimal;
+	CurrentSemanticValue.v = new SCValue(DecimalMath.DecimalEx.Pow(leftValue, rightValue));
 }
           break;
         case 32: // expr -> expr, '\''

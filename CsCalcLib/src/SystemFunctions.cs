@@ -23,14 +23,14 @@ namespace CsCalcLib
 			// SType is used here only to enumerate methods; every public static method it yields
 			// must pass Setup's type check, or the constructor throws and registration stops
 			// partway, keeping the functions already added.
-			SType t = new SType(type);
-			foreach (var m in t.EnumMethods(false, false))
+			SType sType = new SType(type);
+			foreach (var method in sType.EnumMethods(false, false))
 			{
 				// Only public static methods are registered, because Call invokes them with a null
 				// target.
-				if (m.IsStatic && m.IsPublic)
+				if (method.IsStatic && method.IsPublic)
 				{
-					Function f = new Function(m);
+					Function f = new Function(method);
 					_functions.Add(f);
 				}
 			}
@@ -163,16 +163,16 @@ namespace CsCalcLib
 				{
 					// When the method takes CalcMain first, it occupies slot 0 and the calculator
 					// arguments follow it.
-					var argment = new object[_argumentTypes.Length + (_needsCalcMain ? 1 : 0)];
+					var methodArguments = new object[_argumentTypes.Length + (_needsCalcMain ? 1 : 0)];
 					int index = 0;
 					if (_needsCalcMain)
-						argment[index++] = mainCalc;
+						methodArguments[index++] = mainCalc;
 					for (var i = 0; i < _argumentTypes.Length; i++)
-						argment[index++] = ConvertArgumentValue(_argumentTypes[i], arguments[i]);
+						methodArguments[index++] = ConvertArgumentValue(_argumentTypes[i], arguments[i]);
 					try
 					{
-						var value = _method.Invoke(null, argment);
-						return ConvertReturnValue(_returnType, value);
+						var result = _method.Invoke(null, methodArguments);
+						return ConvertReturnValue(_returnType, result);
 					}
 					catch (Exception ex)
 					{
@@ -245,22 +245,22 @@ namespace CsCalcLib
 				var index = 0;
 				List<Types> types = [];
 
-				foreach (var p in parameters)
+				foreach (var parameter in parameters)
 				{
 					// CalcMain is recognised only as the first parameter; anywhere else it falls
 					// through to the illegal-type error.
-					if (index == 0 && p.ParameterType == typeof(CalcMain))
+					if (index == 0 && parameter.ParameterType == typeof(CalcMain))
 					{
 						_needsCalcMain = true;
 					}
-					else if (s_types.ContainsKey(p.ParameterType))
+					else if (s_types.ContainsKey(parameter.ParameterType))
 					{
-						types.Add(s_types[p.ParameterType]);
+						types.Add(s_types[parameter.ParameterType]);
 					}
 					else
 					{
 						throw new ArgumentException($"The method '{_method.Name}' "
-									+ $"parameter {index + 1} type '{p.ParameterType.FullName}' is illegal.");
+									+ $"parameter {index + 1} type '{parameter.ParameterType.FullName}' is illegal.");
 					}
 					index++;
 				}
