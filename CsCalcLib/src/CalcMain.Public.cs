@@ -30,8 +30,8 @@ namespace CsCalcLib
 
       // Built-in constants are set by the program, so expression assignments can never overwrite
       // or remove them.
-      AddVariable("PI", (object)new decimal(1102470953, 185874565, 1703060790, false, 28));
-      AddVariable("e", (object)new decimal(-2055541414, -336798155, 1473583531, false, 28));
+      AddVariable("PI", 3.1415926535897932384626433832795029M);
+      AddVariable("e", 2.7182818284590452353602874713526625M);
     }
 
     public Dictionary<string, IValue> Variables

@@ -217,7 +217,7 @@ namespace CsCalcLib
 							SDate d = (SDate)_value;
 							// Partial dates get a leading '@', the same prefix that marks them
 							// when parsed back.
-							return (d.IsFullDate ? string.Empty : "@") + ((object)d).ToString();
+							return (d.IsFullDate ? string.Empty : "@") + d.ToString();
 						}
 					default:
 						throw new InvalidOperationException();
@@ -290,7 +290,7 @@ namespace CsCalcLib
 			switch (s.Type)
 			{
 				case CalcMain.Types.Decimal:
-					ret = new SCValue((decimal)s.Decimal - d.Decimal); break;
+					ret = new SCValue(s.Decimal - d.Decimal); break;
 				case CalcMain.Types.Date:
 					ret = new SCValue(s.Date - d.Date); break;
 				default:
@@ -441,7 +441,7 @@ namespace CsCalcLib
 		private decimal Rounding(decimal v)
 		{
 			//除数とのあまりが限りなく除算の余りが最大(あと1)になる
-			decimal rem = v % (decimal)1;
+			decimal rem = v % 1m;
 			// The remainder takes the sign of v, so negatives are shifted into 0..1 before
 			// comparing.
 			if (rem < 0)

@@ -30,8 +30,7 @@ namespace CsCalcLib
 				// target.
 				if (method.IsStatic && method.IsPublic)
 				{
-					Function f = new Function(method);
-					_functions.Add(f);
+					_functions.Add(new Function(method));
 				}
 			}
 		}
@@ -42,10 +41,9 @@ namespace CsCalcLib
 		{
 			for (int i = 0; i < _functions.Count; i++)
 			{
-				Function f = _functions[i];
 				// Callback functions are the only ones with a negative ArgumentCount, so this
 				// removes exactly those and keeps reflected ones.
-				if (f.ArgumentCount < 0)
+				if (_functions[i].ArgumentCount < 0)
 				{
 					_functions.RemoveAt(i);
 					// Stepping back after RemoveAt keeps the element that shifted into slot i from
