@@ -123,10 +123,10 @@ namespace CsCalcLib
     {
       switch (action)
       {
-        case 2:
+        case 2: // root -> '@', expr, ';'
 { main.Result = ValueStack[ValueStack.Depth-2].v; }
           break;
-        case 3:
+        case 3: // root -> '@', assign, ';'
 { main.Result = ValueStack[ValueStack.Depth-2].v; }
           break;
         case 4: // root -> error, ';'
@@ -141,7 +141,7 @@ namespace CsCalcLib
         case 6: // args -> expr
 { CurrentSemanticValue.args = new List<SCValue>(); CurrentSemanticValue.args.Add(ValueStack[ValueStack.Depth-1].v); }
           break;
-        case 7:
+        case 7: // args -> args, ',', expr
 {
 	ValueStack[ValueStack.Depth-3].args.Add(ValueStack[ValueStack.Depth-1].v);
 	CurrentSemanticValue.args = ValueStack[ValueStack.Depth-3].args;
@@ -232,7 +232,7 @@ namespace CsCalcLib
 	CurrentSemanticValue.str = "_" + ValueStack[ValueStack.Depth-1].str;
 }
           break;
-        case 15: // postid -> strval
+        case 15: // postid -> uid
 {
 	CurrentSemanticValue.str = ValueStack[ValueStack.Depth-1].str;
 }
@@ -378,7 +378,7 @@ namespace CsCalcLib
 	CurrentSemanticValue.v = new SCValue(leftValue ^ rightValue);
 }
           break;
-        case 27: // expr -> expr, '<', expr
+        case 27: // expr -> expr, '<<', expr
 {
 	if (ValueStack[ValueStack.Depth-3].v.Type == CalcMain.Types.Date)
 	{
@@ -391,7 +391,7 @@ namespace CsCalcLib
 	CurrentSemanticValue.v = new SCValue(leftValue << shift);
 }
           break;
-        case 28: // expr -> expr, '>', expr
+        case 28: // expr -> expr, '>>', expr
 {
 	if (ValueStack[ValueStack.Depth-3].v.Type == CalcMain.Types.Date)
 	{
@@ -443,7 +443,7 @@ namespace CsCalcLib
 	CurrentSemanticValue.v = new SCValue(DecimalMath.DecimalEx.Pow(leftValue, rightValue));
 }
           break;
-        case 32: // expr -> expr, '\''
+        case 32: // expr -> expr, '!'
 {
 	if (ValueStack[ValueStack.Depth-2].v.Type == CalcMain.Types.Date)
 	{
