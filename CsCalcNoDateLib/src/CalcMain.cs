@@ -29,9 +29,9 @@ namespace CsCalcNoDateLib
             /// </summary>
             public Token(string serialString)
             {
-                var strs = serialString.Split(':', 2);
-                this.type = (TokenType)Int32.Parse(strs[0]);
-                this.token = strs[1];
+                var parts = serialString.Split(':', 2);
+                this.type = (TokenType)Int32.Parse(parts[0]);
+                this.token = parts[1];
             }
 
             /// <summary>
@@ -256,9 +256,9 @@ namespace CsCalcNoDateLib
 
         public void RemoveAllVariablesByAssigned()
         {
-            foreach (var key in (from v in _variables where v.Value.IsSetByProgram == false select v.Key).ToList())
+            foreach (var id in (from v in _variables where v.Value.IsSetByProgram == false select v.Key).ToList())
             {
-                _variables.Remove(key);
+                _variables.Remove(id);
             }
         }
 
@@ -371,19 +371,19 @@ namespace CsCalcNoDateLib
         /// </summary>
         internal class IVariablesEnumerator : IEnumerator<KeyValuePair<string, SCValue>>, IEnumerable<KeyValuePair<string, SCValue>>
         {
-            private IValue[] _variavbles;
+            private IValue[] _variables;
             private int _index;
             private KeyValuePair<string, SCValue> _current;
 
-            public IVariablesEnumerator(Dictionary<string, IValue> variavbles, bool assignedOnly)
+            public IVariablesEnumerator(Dictionary<string, IValue> variables, bool assignedOnly)
             {
                 if(assignedOnly == true)
                 {
-                    _variavbles = variavbles.Select(v => v.Value).Where(v => v.IsSetByProgram == false).ToArray();
+                    _variables = variables.Select(v => v.Value).Where(v => v.IsSetByProgram == false).ToArray();
                 }
                 else
                 {
-                    _variavbles = variavbles.Select(v => v.Value).ToArray();
+                    _variables = variables.Select(v => v.Value).ToArray();
                 }
             }
 
@@ -419,13 +419,13 @@ namespace CsCalcNoDateLib
 
             public bool MoveNext()
             {
-                if(_index < _variavbles.Length)
+                if(_index < _variables.Length)
                 {
-                    var v = _variavbles[_index++];
+                    var variable = _variables[_index++];
                     // The stored Value is read directly, not through ActualValue. For
                     // action-backed variables the value given out is therefore the unset stored
                     // one.
-                    _current = new KeyValuePair<string, SCValue>(v.Id, v.Value);
+                    _current = new KeyValuePair<string, SCValue>(variable.Id, variable.Value);
                     return true;
                 }
                 return false;

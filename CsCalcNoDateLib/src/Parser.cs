@@ -166,8 +166,8 @@ private static Dictionary<int, string> aliases;
 				try {
 					CurrentSemanticValue.v = main.GetVariable(ValueStack[ValueStack.Depth-1].str);
 				}
-				catch(InvalidOperationException exp) {
-					main.OutError(exp.Message);
+				catch(InvalidOperationException ex) {
+					main.OutError(ex.Message);
 					YYAbort();
 				}
 				if (CurrentSemanticValue.v == null) {
@@ -316,15 +316,15 @@ private static Dictionary<int, string> aliases;
         case 26: // expr -> expr, SHIFTL, expr
 {
                 long leftValue = ValueStack[ValueStack.Depth - 3].v.Long;
-                int rightValue = (int)ValueStack[ValueStack.Depth - 1].v.Long;
-                CurrentSemanticValue.v = new SCValue(leftValue << rightValue);
+                int shift = (int)ValueStack[ValueStack.Depth - 1].v.Long;
+                CurrentSemanticValue.v = new SCValue(leftValue << shift);
             }
         break;
         case 27: // expr -> expr, SHIFTR, expr
 {
                 long leftValue = ValueStack[ValueStack.Depth - 3].v.Long;
-                int rightValue = (int)ValueStack[ValueStack.Depth - 1].v.Long;
-                CurrentSemanticValue.v = new SCValue(leftValue >> rightValue);
+                int shift = (int)ValueStack[ValueStack.Depth - 1].v.Long;
+                CurrentSemanticValue.v = new SCValue(leftValue >> shift);
             }
         break;
         case 28: // expr -> expr, ANDA, expr
@@ -351,8 +351,8 @@ private static Dictionary<int, string> aliases;
         break;
         case 31: // expr -> expr, EXCLA
 {
-                int leftValue = (int)ValueStack[ValueStack.Depth - 2].v.Long;
-                CurrentSemanticValue.v = new SCValue(CsCalcLibTest.DefaultGlobalFunctions.fact((decimal)leftValue));
+                int n = (int)ValueStack[ValueStack.Depth - 2].v.Long;
+                CurrentSemanticValue.v = new SCValue(CsCalcLibTest.DefaultGlobalFunctions.fact((decimal)n));
             }
         break;
         case 32: // expr -> OPENP, expr, CLOSEP

@@ -163,11 +163,11 @@ public class SCValue
     {
         if ( v < 0m )
             return -Rounding( -v );
-        var left = v % 1m;
-        if ( left <= Fraction )
+        var rem = v % 1m;
+        if ( rem <= Fraction )
             return DecimalEx.Floor( v );
         else
-            if ( left >= UFraction )
+            if ( rem >= UFraction )
             return DecimalEx.Ceiling( v );
         return v;
     }

@@ -63,27 +63,27 @@ public static class SystemFunctions
             {
                 // The array is sized one larger when the calculator is passed, so user arguments
                 // shift by one slot.
-                var param = new object[ _argumentTypes.Length + ( _needsCalcMain ? 1 : 0 ) ];
+                var methodArguments = new object[ _argumentTypes.Length + ( _needsCalcMain ? 1 : 0 ) ];
                 var index = 0;
                 if ( _needsCalcMain )
-                    param[ index++ ] = mainCalc;
+                    methodArguments[ index++ ] = mainCalc;
                 // Assumes arguments holds at least as many values as the method declares;
                 // GetFunction only hands out methods whose count matches.
                 for ( var i = 0 ; i < _argumentTypes.Length ; i++ )
-                    param[ index++ ] = ConvertArgumentValue( _argumentTypes[ i ] , arguments[ i ] );
+                    methodArguments[ index++ ] = ConvertArgumentValue( _argumentTypes[ i ] , arguments[ i ] );
                 try
                 {
-                    var result = _method.Invoke( null , param );
+                    var result = _method.Invoke( null , methodArguments );
                     return ConvertReturnValue( _returnType , result! );
                 }
-                catch ( Exception exp )
+                catch ( Exception ex )
                 {
                     // Invoke wraps the thrown exception, so the inner one carries the real
                     // message; a CalcException message is passed on unchanged.
-                    if ( exp.InnerException is CalcException )
-                        mainCalc.OutError( exp.InnerException.Message );
+                    if ( ex.InnerException is CalcException )
+                        mainCalc.OutError( ex.InnerException.Message );
                     else
-                        mainCalc.OutError( $"When the function '{_method.Name}' called, An exception '{exp.InnerException!.Message}' is occurred ." );
+                        mainCalc.OutError( $"When the function '{_method.Name}' called, An exception '{ex.InnerException!.Message}' is occurred ." );
                     // A failed call reports an error and yields null instead of throwing.
                     return null!;
                 }
@@ -179,25 +179,25 @@ public static class SystemFunctions
         /// </summary>
         protected void Setup()
         {
-            var parms = _method.GetParameters();
-            var arguments = new List<Types>();
+            var parameters = _method.GetParameters();
+            var types = new List<Types>();
             var index = 0;
-            foreach ( var parm in parms )
+            foreach ( var parameter in parameters )
             {
-                if ( index == 0 && parm.ParameterType == typeof( CalcMain ) )
+                if ( index == 0 && parameter.ParameterType == typeof( CalcMain ) )
                     _needsCalcMain = true;
                 else
-                    if ( s_types.ContainsKey( parm.ParameterType ) )
-                    arguments.Add( s_types[ parm.ParameterType ] );
+                    if ( s_types.ContainsKey( parameter.ParameterType ) )
+                    types.Add( s_types[ parameter.ParameterType ] );
                 else
-                    throw new ArgumentException( $"The method '{_method.Name}' parameter {index + 1} type '{parm.ParameterType.FullName}' is illegal." );
+                    throw new ArgumentException( $"The method '{_method.Name}' parameter {index + 1} type '{parameter.ParameterType.FullName}' is illegal." );
                 index++;
             }
             // Void and other unlisted return types are rejected here, before the argument list is
             // stored.
             if ( !s_types.ContainsKey( _method.ReturnType ) )
                 throw new ArgumentException( $"The method '{_method.Name}' return type '{_method.ReturnType.Name}' is illegal." );
-            _argumentTypes = [ .. arguments ];
+            _argumentTypes = [ .. types ];
             _returnType = s_types[ _method.ReturnType ];
         }
         protected MethodInfo _method;
@@ -234,8 +234,8 @@ public static class SystemFunctions
     /// </summary>
     public static void AddFunctions( Type type )
     {
-        var st = new SType( type );
-        foreach ( var method in st.EnumMethods( false , false ) )
+        var sType = new SType( type );
+        foreach ( var method in sType.EnumMethods( false , false ) )
         {
             if ( method.IsStatic && method.IsPublic )
             {
@@ -264,21 +264,21 @@ public static class SystemFunctions
     /// </summary>
     public static void AddCallbackFunction( string name , Func<string , SCValue[] , SCValue> function )
     {
-        var i = 0;
-        var ie = -1;
+        var index = 0;
+        var pos = -1;
         foreach ( var f in _functions )
         {
             if ( f.Name == name )
             {
-                ie = i;
+                pos = index;
                 break;
             }
-            i++;
+            index++;
         }
-        if ( ie < 0 )
+        if ( pos < 0 )
             _functions.Add( new Function( name , function ) );
         else
-            _functions[ ie ] = new Function( name , function );
+            _functions[ pos ] = new Function( name , function );
     }
     /// <summary>
     /// The name and the stored names are lowercased before matching, so case is ignored; the first
