@@ -124,8 +124,8 @@ namespace CsCalcNoDateLib
         public CalcMain()
         {
             Initialize();
-            AddVariable("PI", (object)3.1415926535897932384626433832795029M);
-            AddVariable("e", (object)2.7182818284590452353602874713526625M);
+            AddVariable("PI", 3.1415926535897932384626433832795029M);
+            AddVariable("e", 2.7182818284590452353602874713526625M);
         }
 
         public object UserObject { get; set; }

@@ -352,7 +352,7 @@ private static Dictionary<int, string> aliases;
         case 31: // expr -> expr, EXCLA
 {
                 int n = (int)ValueStack[ValueStack.Depth - 2].v.Long;
-                CurrentSemanticValue.v = new SCValue(CsCalcLibTest.DefaultGlobalFunctions.fact((decimal)n));
+                CurrentSemanticValue.v = new SCValue(CsCalcLibTest.DefaultGlobalFunctions.fact(n));
             }
         break;
         case 32: // expr -> OPENP, expr, CLOSEP

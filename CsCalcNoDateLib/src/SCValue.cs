@@ -98,7 +98,7 @@ public class SCValue
             try
             {
                 if ( _type == CalcMain.Types.Decimal )
-                    return ( double )( double )( decimal )_value;
+                    return ( double )( decimal )_value;
                 else
                     throw new InvalidOperationException();
             }

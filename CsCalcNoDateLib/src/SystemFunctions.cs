@@ -97,26 +97,24 @@ public static class SystemFunctions
         {
             switch ( type )
             {
-#pragma warning disable IDE0004
                 case Types.UShort:
-                    return ( ushort )( long )value.Long;
+                    return ( ushort )value.Long;
                 case Types.UInt:
-                    return ( uint )( long )value.Long;
+                    return ( uint )value.Long;
                 case Types.ULong:
                     return ( ulong )value.Long;
                 case Types.Short:
-                    return ( short )( long )value.Long;
+                    return ( short )value.Long;
                 case Types.Int:
-                    return ( int )( long )value.Long;
+                    return ( int )value.Long;
                 case Types.Long:
-                    return ( long )value.Long;
+                    return value.Long;
                 case Types.Float:
-                    return ( float )( float )value.Decimal;
+                    return ( float )value.Decimal;
                 case Types.Double:
-                    return ( double )( double )value.Decimal;
+                    return ( double )value.Decimal;
                 case Types.Decimal:
-                    return ( decimal )value.Decimal;
-#pragma warning restore IDE0004
+                    return value.Decimal;
                 // Date and DateTime arguments read the number as ticks.
                 case Types.Date:
                     return new SDate( value.Long );
@@ -239,8 +237,7 @@ public static class SystemFunctions
         {
             if ( method.IsStatic && method.IsPublic )
             {
-                var f = new Function( method );
-                _functions.Add( f );
+                _functions.Add( new Function( method ) );
             }
         }
     }
