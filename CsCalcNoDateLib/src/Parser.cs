@@ -123,45 +123,45 @@ private static Dictionary<int, string> aliases;
     {
       switch (action)
       {
-        case 2: // root -> expr, SEMICOLON
+        case 2: // root -> '@', expr, ';'
 {
 				main.Result = ValueStack[ValueStack.Depth-2].v;
 			}
         break;
-        case 3: // root -> assign, SEMICOLON
+        case 3: // root -> '@', assign, ';'
 {
 				main.Result = ValueStack[ValueStack.Depth-2].v;
 			}
         break;
-        case 4: // root -> error, SEMICOLON
+        case 4: // root -> error, ';'
 {
 				main.OutError("A syntax error has been occurred.");
 				YYAbort();
 			}
         break;
-        case 5: // val -> /* empty */
+        case 5: // args -> /* empty */
 {
 				CurrentSemanticValue.args = new List<SCValue>();
 			}
         break;
-        case 6: // val -> expr
+        case 6: // args -> expr
 {
 				CurrentSemanticValue.args = new List<SCValue>();
 				CurrentSemanticValue.args.Add(ValueStack[ValueStack.Depth-1].v);
 			}
         break;
-        case 7: // val -> val, COMMA, expr
+        case 7: // args -> args, ',', expr
 {
 				ValueStack[ValueStack.Depth-3].args.Add(ValueStack[ValueStack.Depth-1].v);
 				CurrentSemanticValue.args = ValueStack[ValueStack.Depth-3].args;
 			}
         break;
-        case 8: // expr -> IDENTIFIER
+        case 8: // val -> number
 {
 				CurrentSemanticValue.v = ValueStack[ValueStack.Depth-1].v;
 			}
         break;
-        case 9: // expr -> CONSTANT
+        case 9: // val -> id
 {
 				try {
 					CurrentSemanticValue.v = main.GetVariable(ValueStack[ValueStack.Depth-1].str);
@@ -183,7 +183,7 @@ private static Dictionary<int, string> aliases;
 				}
 			}
         break;
-        case 10: // expr -> IDENTIFIER, expr
+        case 10: // val -> expr, postid
 {
 				string name = ValueStack[ValueStack.Depth-1].str.ToLower();
 				SystemFunctions.Function func = SystemFunctions.GetFunction(name, 1);
@@ -197,7 +197,7 @@ private static Dictionary<int, string> aliases;
 				}
 			}
         break;
-        case 11: // expr -> IDENTIFIER, OPENP, val, CLOSEP
+        case 11: // val -> id, '(', args, ')'
 {
 				SystemFunctions.Function func = SystemFunctions.GetFunction(ValueStack[ValueStack.Depth-4].str, ValueStack[ValueStack.Depth-2].args.Count);
 				if (func == null) {
@@ -211,22 +211,22 @@ private static Dictionary<int, string> aliases;
 				}
 			}
         break;
-        case 12: // expr -> expr, PERCENTAGE
+        case 12: // val -> expr, '%'
 {
 				CurrentSemanticValue.v = ValueStack[ValueStack.Depth-2].v * new SCValue(0.01);
 			}
         break;
-        case 13: // postid -> IDENTIFIER
+        case 13: // postid -> id
 {
 				CurrentSemanticValue.str = "_" + ValueStack[ValueStack.Depth-1].str;
 			}
         break;
-        case 14: // postid -> CONSTANT
+        case 14: // postid -> uid
 {
 				CurrentSemanticValue.str = ValueStack[ValueStack.Depth-1].str;
 			}
         break;
-        case 15: // assign -> IDENTIFIER, EQUAL
+        case 15: // assign -> id, '='
 {
 				if (!main.EnableAssignVariables) {
 					CurrentSemanticValue.v = null;
@@ -241,7 +241,7 @@ private static Dictionary<int, string> aliases;
 				}
 			}
         break;
-        case 16: // assign -> IDENTIFIER, EQUAL, expr
+        case 16: // assign -> id, '=', expr
 {
 				if (!main.EnableAssignVariables) {
 					CurrentSemanticValue.v = null;
@@ -256,27 +256,27 @@ private static Dictionary<int, string> aliases;
 				}
 			}
         break;
-        case 17: // expr -> postid
+        case 17: // expr -> val
 {
 				CurrentSemanticValue.v = ValueStack[ValueStack.Depth-1].v;
 			}
         break;
-        case 18: // expr -> SUB, expr
+        case 18: // expr -> '-', expr
 {
 				CurrentSemanticValue.v = new SCValue(- ValueStack[ValueStack.Depth-1].v.Decimal);
 			}
         break;
-        case 19: // expr -> NEGATE, expr
+        case 19: // expr -> '~', expr
 {
 				CurrentSemanticValue.v = new SCValue(~ ValueStack[ValueStack.Depth-1].v.Long);
 			}
         break;
-        case 20: // expr -> expr, ASTA, expr
+        case 20: // expr -> expr, '*', expr
 {
 				CurrentSemanticValue.v = ValueStack[ValueStack.Depth-3].v * ValueStack[ValueStack.Depth-1].v;
 			}
         break;
-        case 21: // expr -> expr, SLASH, expr
+        case 21: // expr -> expr, '/', expr
 {
 				if (ValueStack[ValueStack.Depth-1].v.Decimal == 0) {
 					CurrentSemanticValue.v = null;
@@ -286,7 +286,7 @@ private static Dictionary<int, string> aliases;
 				CurrentSemanticValue.v = ValueStack[ValueStack.Depth-3].v / ValueStack[ValueStack.Depth-1].v;
 			}
         break;
-        case 22: // expr -> expr, PER, expr
+        case 22: // expr -> expr, '%', expr
 {
 				if (ValueStack[ValueStack.Depth-1].v.Decimal == 0) {
 					CurrentSemanticValue.v = null;
@@ -296,52 +296,52 @@ private static Dictionary<int, string> aliases;
 				CurrentSemanticValue.v = ValueStack[ValueStack.Depth-3].v % ValueStack[ValueStack.Depth-1].v;
 			}
         break;
-        case 23: // expr -> expr, ADD, expr
+        case 23: // expr -> expr, '+', expr
 {
 				CurrentSemanticValue.v = ValueStack[ValueStack.Depth-3].v + ValueStack[ValueStack.Depth-1].v;
 			}
         break;
-        case 24: // expr -> expr, SUB, expr
+        case 24: // expr -> expr, '-', expr
 {
 				CurrentSemanticValue.v = ValueStack[ValueStack.Depth-3].v - ValueStack[ValueStack.Depth-1].v;
 			}
         break;
-        case 25: // expr -> expr, OPER, expr
+        case 25: // expr -> expr, '^', expr
 {
                 long leftValue = ValueStack[ValueStack.Depth - 3].v.Long;
                 long rightValue = ValueStack[ValueStack.Depth - 1].v.Long;
                 CurrentSemanticValue.v = new SCValue(leftValue ^ rightValue);
             }
         break;
-        case 26: // expr -> expr, SHIFTL, expr
+        case 26: // expr -> expr, '<<', expr
 {
                 long leftValue = ValueStack[ValueStack.Depth - 3].v.Long;
                 int shift = (int)ValueStack[ValueStack.Depth - 1].v.Long;
                 CurrentSemanticValue.v = new SCValue(leftValue << shift);
             }
         break;
-        case 27: // expr -> expr, SHIFTR, expr
+        case 27: // expr -> expr, '>>', expr
 {
                 long leftValue = ValueStack[ValueStack.Depth - 3].v.Long;
                 int shift = (int)ValueStack[ValueStack.Depth - 1].v.Long;
                 CurrentSemanticValue.v = new SCValue(leftValue >> shift);
             }
         break;
-        case 28: // expr -> expr, ANDA, expr
+        case 28: // expr -> expr, '&', expr
 {
                 long leftValue = ValueStack[ValueStack.Depth - 3].v.Long;
                 long rightValue = ValueStack[ValueStack.Depth - 1].v.Long;
                 CurrentSemanticValue.v = new SCValue(leftValue & rightValue);
             }
         break;
-        case 29: // expr -> expr, OR, expr
+        case 29: // expr -> expr, '|', expr
 {
                 long leftValue = ValueStack[ValueStack.Depth - 3].v.Long;
                 long rightValue = ValueStack[ValueStack.Depth - 1].v.Long;
                 CurrentSemanticValue.v = new SCValue(leftValue | rightValue);
             }
         break;
-        case 30: // expr -> expr, CARET, expr
+        case 30: // expr -> expr, '`', expr
 {
 				decimal leftValue = ValueStack[ValueStack.Depth-3].v.Decimal;
 				decimal rightValue = ValueStack[ValueStack.Depth-1].v.Decimal;
@@ -349,13 +349,13 @@ private static Dictionary<int, string> aliases;
 				CurrentSemanticValue.v = new SCValue(DecimalMath.DecimalEx.Pow(leftValue, rightValue));
 			}
         break;
-        case 31: // expr -> expr, EXCLA
+        case 31: // expr -> expr, '!'
 {
                 int n = (int)ValueStack[ValueStack.Depth - 2].v.Long;
                 CurrentSemanticValue.v = new SCValue(CsCalcLibTest.DefaultGlobalFunctions.fact(n));
             }
         break;
-        case 32: // expr -> OPENP, expr, CLOSEP
+        case 32: // expr -> '(', expr, ')'
 {
 				CurrentSemanticValue.v = ValueStack[ValueStack.Depth-2].v;
 			}
