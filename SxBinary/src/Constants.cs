@@ -32,8 +32,8 @@ namespace SxBinary
         /// The pipe name is built from ApplicationName, so renaming the application changes the
         /// pipe the instances use.
         /// </summary>
-        public const string ApplicationPipName = "IXLETO-" + Constants.ApplicationName + "-Pipe";
-        public const string HistoryFoldeName = "history";
+        public const string ApplicationPipeName = "IXLETO-" + Constants.ApplicationName + "-Pipe";
+        public const string HistoryFolderName = "history";
         public const int BufferSize = 1024 * 1024;
 
         public const int OnMemorySizeThresholdBlockM = 64;      // これよりファイルサイズが大きい場合はメモリ節約モードになる
