@@ -536,7 +536,7 @@ namespace SxBinary
 			if (_arrayCount == null)
 			{
 				long addOffset = 0;
-				_value = GetOneVlaue(ref addOffset);
+				_value = GetOneValue(ref addOffset);
 				_size = addOffset;
 				return _value;
 			}
@@ -583,11 +583,11 @@ namespace SxBinary
 			{
 				if (i < dispCount)
 				{
-					values[i] =  GetOneVlaue(ref offset);
+					values[i] =  GetOneValue(ref offset);
 				}
 				else
 				{
-					GetOneVlaue(ref offset);
+					GetOneValue(ref offset);
 				}
 			}
 			_value = values;
@@ -598,7 +598,7 @@ namespace SxBinary
 		/// Decodes one element at GetAddress() + offset and advances offset by the bytes it used.
 		/// For arrays, offset accumulates across elements.
 		/// </summary>
-		protected object GetOneVlaue(ref long offset)
+		protected object GetOneValue(ref long offset)
 		{
 			long address;
 			byte[] bytes;
