@@ -352,7 +352,7 @@ namespace SxBinary
 							{
 								// This marker string stands for a structure in place of a
 								// printable value.
-								return "\b#{struct}#\b";
+								return Constants.StructureValue;
 							}
 						default:
 							{
@@ -487,7 +487,7 @@ namespace SxBinary
 							}
 						case Types.Structure:
 							{
-								return "\b#{struct}#\b";
+								return Constants.StructureValue;
 							}
 						default:
 							{

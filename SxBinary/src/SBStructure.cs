@@ -259,7 +259,7 @@ namespace SxBinary
 				}
 				// Members carrying this marker string are nested structures. They are not reported
 				// as items here.
-				if (num != "\b#{struct}#\b")
+				if (num != Constants.StructureValue)
 				{
 					if (SBStructures.Self.OnGetValue != null)
 					{
