@@ -61,10 +61,10 @@ namespace SxBinary
 			// position follows from the start address given to CalcValues.
 			_startItem = new SBItem();
 			_defaultEncode = SBinaryEdit.Encodings.ASCII;
-			_maxBasicArrayCount = 8192;
-			_maxDispBasicArrayCount = 16;
-			_maxStructureArrayCount = 1024;
-			_maxStringLength = 4096;
+			_maxBasicArrayCount = Constants.DefaultMaxBasicTypeArrayCount;
+			_maxDispBasicArrayCount = Constants.DefaultMaxDispBasicTypeArrayCount;
+			_maxStructureArrayCount = Constants.DefaultMaxStructureTypeArrayCount;
+			_maxStringLength = Constants.DefaultMaxStringLength;
 		}
 
 		/// <summary>
