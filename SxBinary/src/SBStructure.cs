@@ -249,7 +249,7 @@ namespace SxBinary
 			long size = 0;
 			foreach (var item in _items)
 			{
-				string num = item.String;
+				string valueText = item.String;
 				// Only integer members are published to the script's "Members" table, keyed by
 				// name. Repeated "_" members overwrite each other's entry.
 				if (item.IsLong)
@@ -259,11 +259,11 @@ namespace SxBinary
 				}
 				// Members carrying this marker string are nested structures. They are not reported
 				// as items here.
-				if (num != Constants.StructureValue)
+				if (valueText != Constants.StructureValue)
 				{
 					if (SBStructures.Self.OnGetValue != null)
 					{
-						SBStructures.Self.OnGetValue(item.Name, num, item.Address, item.Size, SBStructures.Kind.Item);
+						SBStructures.Self.OnGetValue(item.Name, valueText, item.Address, item.Size, SBStructures.Kind.Item);
 					}
 				}
 				// The size is the plain sum of member sizes, so bit fields that share a storage
@@ -308,21 +308,21 @@ namespace SxBinary
 				// Only the lines between "%script" and "%%" are kept. Every other line, including
 				// the markers, is blanked rather than dropped, so error line numbers still match
 				// the file.
-				bool flag = false;
+				bool inScript = false;
 				while (sr.Peek() != -1)
 				{
-					string line = sr.ReadLine() ?? null;
-					if (!flag)
+					string line = sr.ReadLine();
+					if (!inScript)
 					{
 						if (line.Trim() == "%script")
 						{
-							flag = true;
+							inScript = true;
 						}
 						line = string.Empty;
 					}
 					else if (line.Trim() == "%%")
 					{
-						flag = false;
+						inScript = false;
 						line = string.Empty;
 					}
 					lines.Add(line);

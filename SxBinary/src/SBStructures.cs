@@ -140,15 +140,15 @@ namespace SxBinary
 				// This is the reverse of the filter in SBStructure.CompileScript: the script
 				// section and its markers are blanked and everything else is kept. Line numbers
 				// stay aligned with the file.
-				bool flag = false;
+				bool inScript = false;
 				while (sr.Peek() != -1)
 				{
-					string line = sr.ReadLine() ?? null;
-					if (!flag)
+					string line = sr.ReadLine();
+					if (!inScript)
 					{
 						if (line.Trim() == "%script")
 						{
-							flag = true;
+							inScript = true;
 							line = string.Empty;
 						}
 					}
@@ -156,7 +156,7 @@ namespace SxBinary
 					{
 						if (line.Trim() == "%%")
 						{
-							flag = false;
+							inScript = false;
 						}
 						line = string.Empty;
 					}
