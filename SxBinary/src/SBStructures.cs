@@ -368,7 +368,7 @@ namespace SxBinary
 				{
 					return null;
 				}
-				bool isNextItem = false;
+				bool isEndOfBits = false;
 				// Bit fields are packed into one storage unit of the type. For Int8 (8 bits),
 				// fields of 5 and then 4 bits give 5+4 > 8, so the earlier item is closed at 1
 				// byte and the new field starts at bit 0 of the next unit.
@@ -381,7 +381,7 @@ namespace SxBinary
 					LastItem.Size = SBItem.s_sizes[(int)LastItem.Type];
 					_currentStartBit = 0;
 				}
-				SBItem item = new SBItem(name, node.Type, LastItem, _currentStartBit, node.BitCount, isNextItem);
+				SBItem item = new SBItem(name, node.Type, LastItem, _currentStartBit, node.BitCount, isEndOfBits);
 				_currentStartBit += node.BitCount;
 				return item;
 			}
