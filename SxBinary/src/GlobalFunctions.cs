@@ -43,7 +43,7 @@ namespace SxBinary
 				throw new SBErrorException(Syntax, "The data is out of ranges.");
 			var ret = new byte[2];
 			window.GetRawBytes(address, ret);
-			return (Int16)BitConverter.ToInt16(ret);
+			return BitConverter.ToInt16(ret);
 		}
 		public static UInt16 getUInt16(long address)
 		{
@@ -52,7 +52,7 @@ namespace SxBinary
 				throw new SBErrorException(Syntax, "The data is out of ranges.");
 			var ret = new byte[2];
 			window.GetRawBytes(address, ret);
-			return (UInt16)BitConverter.ToUInt16(ret);
+			return BitConverter.ToUInt16(ret);
 		}
 		public static Int32 getInt32(long address)
 		{
@@ -61,7 +61,7 @@ namespace SxBinary
 				throw new SBErrorException(Syntax, "The data is out of ranges.");
 			var ret = new byte[4];
 			window.GetRawBytes(address, ret);
-			return (Int32)BitConverter.ToInt32(ret);
+			return BitConverter.ToInt32(ret);
 		}
 		public static UInt32 getUInt32(long address)
 		{
@@ -70,7 +70,7 @@ namespace SxBinary
 				throw new SBErrorException(Syntax, "The data is out of ranges.");
 			var ret = new byte[4];
 			window.GetRawBytes(address, ret);
-			return (UInt32)BitConverter.ToUInt32(ret);
+			return BitConverter.ToUInt32(ret);
 		}
 		public static Int64 getInt64(long address)
 		{
@@ -79,7 +79,7 @@ namespace SxBinary
 				throw new SBErrorException(Syntax, "The data is out of ranges.");
 			var ret = new byte[8];
 			window.GetRawBytes(address, ret);
-			return (Int64)BitConverter.ToInt64(ret);
+			return BitConverter.ToInt64(ret);
 		}
 		public static UInt64 getUInt64(long address)
 		{
@@ -88,7 +88,7 @@ namespace SxBinary
 				throw new SBErrorException(Syntax, "The data is out of ranges.");
 			var ret = new byte[8];
 			window.GetRawBytes(address, ret);
-			return (UInt64)BitConverter.ToUInt64(ret);
+			return BitConverter.ToUInt64(ret);
 		}
 		public static float getFloat(long address)
 		{
@@ -97,7 +97,7 @@ namespace SxBinary
 				throw new SBErrorException(Syntax, "The data is out of ranges.");
 			var ret = new byte[4];
 			window.GetRawBytes(address, ret);
-			return (float)BitConverter.ToSingle(ret);
+			return BitConverter.ToSingle(ret);
 		}
 		public static double getDouble(long address)
 		{
@@ -106,7 +106,7 @@ namespace SxBinary
 				throw new SBErrorException(Syntax, "The data is out of ranges.");
 			var ret = new byte[8];
 			window.GetRawBytes(address, ret);
-			return (double)BitConverter.ToDouble(ret);
+			return BitConverter.ToDouble(ret);
 		}
 		public static object[] getBytes(long address, int size)
 		{
@@ -115,10 +115,10 @@ namespace SxBinary
 				throw new SBErrorException(Syntax, "The data is out of ranges.");
 			var ret = new byte[size];
 			window.GetRawBytes(address, ret);
-			object[] ret2 = new object[size];
+			object[] result = new object[size];
 			for (int i = 0; i < size; i++)
-				ret2[i] = ret[i];
-			return ret2;
+				result[i] = ret[i];
+			return result;
 		}
 
 		public static object[] getStringHead8(long address, int encoding)
