@@ -235,8 +235,8 @@ namespace SxBinary
 				this.type = type;
 				this.path = path;
 				this.message = message;
-				this.startLine = (int)syntaxBase.Line;
-				this.endLine = (int)syntaxBase.EndLine;
+				this.startLine = syntaxBase.Line;
+				this.endLine = syntaxBase.EndLine;
 				this.startColumn = (short)syntaxBase.Column;
 				this.endColumn = (short)syntaxBase.EndColumn;
 			}

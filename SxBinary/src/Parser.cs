@@ -500,7 +500,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
         		main.Notifies.OutError(LocationStack[LocationStack.Depth-5],"A syntax error has been occurred.");
         		YYAbort();
 		}
-		TypeNode tn = new TypeNode((SBItem.Types)(SBItem.Types.Bits8 + (int)ValueStack[ValueStack.Depth-5].typenode.Type/2),(int)ValueStack[ValueStack.Depth-2].v);
+		TypeNode tn = new TypeNode(SBItem.Types.Bits8 + (int)ValueStack[ValueStack.Depth-5].typenode.Type/2,(int)ValueStack[ValueStack.Depth-2].v);
 		SBItem item = main.CreateSBItem(ValueStack[ValueStack.Depth-4].str,tn,null);
 		if(item == null){
 			main.Notifies.OutError(LocationStack[LocationStack.Depth-5],"The bit count is overflow.");
@@ -551,7 +551,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
         		main.Notifies.OutError(LocationStack[LocationStack.Depth-5],"A syntax error has been occurred.");
         		YYAbort();
 		}
-		TypeNode ntn = new TypeNode((SBItem.Types)(SBItem.Types.Bits8 + (int)ValueStack[ValueStack.Depth-5].typenode.Type/2),(int)ValueStack[ValueStack.Depth-2].v);
+		TypeNode ntn = new TypeNode(SBItem.Types.Bits8 + (int)ValueStack[ValueStack.Depth-5].typenode.Type/2,(int)ValueStack[ValueStack.Depth-2].v);
 		SBItem nitem = main.CreateSBItem("_",ntn,null);
 		if(nitem == null){
 			main.Notifies.OutError(LocationStack[LocationStack.Depth-5],"The bit count is overflow.");

@@ -88,7 +88,7 @@ namespace SxBinary
 		/// </summary>
 		public SBItem(string name, Types type, SBItem previousItem, IBValue arrayCount = null)
 		{
-			if ((int)type >= (int)Types.Bits8)
+			if (type >= Types.Bits8)
 			{
 				throw new InvalidOperationException();
 			}
@@ -105,7 +105,7 @@ namespace SxBinary
 		/// </summary>
 		public SBItem(string name, Types type, SBItem previousItem, SBinaryEdit.Encodings encoding, IBValue fixSize = null, IBValue arrayCount = null)
 		{
-			if ((int)type < (int)Types.String8 || (int)type >= (int)Types.Structure)
+			if (type < Types.String8 || type >= Types.Structure)
 			{
 				throw new InvalidOperationException();
 			}
@@ -133,7 +133,7 @@ namespace SxBinary
 		/// </summary>
 		public SBItem(string name, Types type, SBItem previousItem, int startBit, int bitCount, bool isEndOfBits)
 		{
-			if ((int)type < (int)Types.Bits8 || (int)type >= (int)Types.String8)
+			if (type < Types.Bits8 || type >= Types.String8)
 			{
 				throw new InvalidOperationException();
 			}
@@ -163,7 +163,7 @@ namespace SxBinary
 		/// </summary>
 		public SBItem(string name, Types type, scbscript.SValue function, SBItem previousItem)
 		{
-			if ((int)type < (int)Types.Function)
+			if (type < Types.Function)
 			{
 				throw new InvalidOperationException();
 			}
@@ -224,7 +224,7 @@ namespace SxBinary
 				{
 					return false;
 				}
-				if ((int)_type < (int)Types.String8)
+				if (_type < Types.String8)
 				{
 					return true;
 				}
@@ -252,7 +252,7 @@ namespace SxBinary
 				}
 				// Int8 through Int64 and the bit fields are all decoded to long, so a direct unbox
 				// works for them.
-				if((int)_type < (int)Types.UInt64)
+				if(_type < Types.UInt64)
 				{
 					return (long)Value;
 				}
@@ -269,7 +269,7 @@ namespace SxBinary
 				{
 					return (long)(double)Value;
 				}
-				if ((int)_type < (int)Types.String8)
+				if (_type < Types.String8)
 				{
 					return (long)Value;
 				}
@@ -1097,7 +1097,7 @@ namespace SxBinary
 		/// </summary>
 		protected long GetBits(ulong v)
 		{
-			return (long)((long)v >>> _startBit & (long)BitsMask);
+			return (long)v >>> _startBit & (long)BitsMask;
 		}
 
 		/// <summary>
