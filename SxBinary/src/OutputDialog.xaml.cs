@@ -53,11 +53,11 @@ namespace SxBinary
         {
             // SelectedIndex is -1 when nothing is selected. Because the list is bound to Output,
             // the index points into Output.
-            int ix = _output.SelectedIndex;
-            if (ix >= 0)
+            int index = _output.SelectedIndex;
+            if (index >= 0)
             {
-                MainWindow.ScriptOutputLine i = MainWindow.Self.Output[ix];
-                MainWindow.Settings.OpenTextEditor(i);
+                MainWindow.ScriptOutputLine line = MainWindow.Self.Output[index];
+                MainWindow.Settings.OpenTextEditor(line);
             }
         }
         internal void GoLastLine()
@@ -69,8 +69,8 @@ namespace SxBinary
                 Thread.Sleep(MainWindow.UIWaitTimeInMilliSeconds);
                 STask.RunOnUIThread(() =>
                     {
-                        MainWindow.ScriptOutputLine i = MainWindow.Self.Output[MainWindow.Self.Output.Count - 1];
-                        _output.ScrollIntoView(i);
+                        MainWindow.ScriptOutputLine line = MainWindow.Self.Output[MainWindow.Self.Output.Count - 1];
+                        _output.ScrollIntoView(line);
                     }
                   );
             }).Start();

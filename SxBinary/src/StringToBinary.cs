@@ -213,9 +213,9 @@ namespace SxBinary
 						ulong value = Convert.ToUInt64(hex, 16);
 						// The byte count rounds up to whole bytes. For example, "abc" is 0x0ABC,
 						// which is 2 bytes, written BC 0A, or 0A BC in big-endian order.
-						var l = (hex.Length + 1) / 2;
+						var byteCount = (hex.Length + 1) / 2;
 						var bytes = new List<byte>();
-						for (var i = 0; i < l; i++)
+						for (var i = 0; i < byteCount; i++)
 						{
 							bytes.Add((byte)value);
 							value >>= 8;

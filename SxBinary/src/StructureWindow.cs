@@ -224,10 +224,10 @@ namespace SxBinary
 				}
 			};
 			var li = (ListItem)_structList.SelectedItem;
-			int ret = _structures.GetValues(document.Window, li.Name);
+			int errorCount = _structures.GetValues(document.Window, li.Name);
 			// A positive result is the error count. The partial tree stays in place, with an error
 			// node added after it.
-			if (ret > 0)
+			if (errorCount > 0)
 			{
 				//エラー数が0より大きいなら…
 				foreach (var notify in _structures.Notifies.ErrorList)
