@@ -311,7 +311,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 	  case 7: // structs -> error, ";"
 { main.Notifies.OutError(LocationStack [LocationStack.Depth-2],"A syntax error has been occurred.");yyerrok(); }
 	    break;
-	  case 8: // typedef -> TYPEDEF, type, IDENTIFIER, ";"
+	  case 8: // typedef -> TYPEDEF, type, ID, ";"
 { main.AddType(ValueStack[ValueStack.Depth-2].str,ValueStack[ValueStack.Depth-3].typenode); }
 	    break;
 	  case 9: // struct -> struct0, ";"
@@ -353,7 +353,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		CurrentSemanticValue.item = item;
 	    }
 	    break;
-	  case 12: // struct0 -> STRUCT, IDENTIFIER, Anon@1, "{", structctx, "}"
+	  case 12: // struct0 -> STRUCT, ID, Anon@1, "{", structctx, "}"
 {
 		main.PopStruct();
 		CurrentSemanticValue.item = ValueStack[ValueStack.Depth-4].item;
@@ -368,27 +368,27 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 	  case 14: // structctx -> struct
 {main.LastItem = ValueStack[ValueStack.Depth-1].item;}
 	    break;
-	  case 15: // structctx -> DEFAULTENCODE, encodings, ";"
+	  case 15: // structctx -> DEFAULTENCODING, encodings, ";"
 {
 		main.RootStructure.DefaultEncode = ValueStack[ValueStack.Depth-2].encode;
 	    }
 	    break;
-	  case 16: // structctx -> MAXARRAYSHOWCOUNT, expr, ";"
+	  case 16: // structctx -> MAXARRAYCOUNT, expr, ";"
 {
 		main.RootStructure.MaxBasicArrayCount = ValueStack[ValueStack.Depth-2].expr.Long;
 	    }
 	    break;
-	  case 17: // structctx -> MAXARRAYSHOWGRIDCUT, expr, ";"
+	  case 17: // structctx -> MAXARRAYSHOWCOUNT, expr, ";"
 {
 		main.RootStructure.MaxDispBasicArrayCount = ValueStack[ValueStack.Depth-2].expr.Long;
 	    }
 	    break;
-	  case 18: // structctx -> MAXSTRCUCTARRAYSHOWCOUNT, expr, ";"
+	  case 18: // structctx -> MAXSTRUCTARRAYCOUNT, expr, ";"
 {
 		main.RootStructure.MaxStructureArrayCount = ValueStack[ValueStack.Depth-2].expr.Long;
 	    }
 	    break;
-	  case 19: // structctx -> MAXSTRINGLENGTH, expr, ";"
+	  case 19: // structctx -> MAXSTRINGLEN, expr, ";"
 {
 		main.RootStructure.MaxStringLength = ValueStack[ValueStack.Depth-2].expr.Long;
 	    }
@@ -399,7 +399,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 	  case 21: // structctx -> structctx, struct
 { main.LastItem = ValueStack[ValueStack.Depth-1].item; }
 	    break;
-	  case 22: // structctx -> structctx, DEFAULTENCODE, encodings, ";"
+	  case 22: // structctx -> structctx, DEFAULTENCODING, encodings, ";"
 {
 		if(main.RootStructure.HasItems)
 		{
@@ -409,7 +409,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		main.RootStructure.DefaultEncode = ValueStack[ValueStack.Depth-2].encode;
 	    }
 	    break;
-	  case 23: // structctx -> structctx, MAXARRAYSHOWCOUNT, expr, ";"
+	  case 23: // structctx -> structctx, MAXARRAYCOUNT, expr, ";"
 {
 		if(main.RootStructure.HasItems)
 		{
@@ -419,7 +419,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		main.RootStructure.MaxBasicArrayCount = ValueStack[ValueStack.Depth-2].expr.Long;
 	    }
 	    break;
-	  case 24: // structctx -> structctx, MAXARRAYSHOWGRIDCUT, expr, ";"
+	  case 24: // structctx -> structctx, MAXARRAYSHOWCOUNT, expr, ";"
 {
 		if(main.RootStructure.HasItems)
 		{
@@ -429,7 +429,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		main.RootStructure.MaxDispBasicArrayCount = ValueStack[ValueStack.Depth-2].expr.Long;
 	    }
 	    break;
-	  case 25: // structctx -> structctx, MAXSTRCUCTARRAYSHOWCOUNT, expr, ";"
+	  case 25: // structctx -> structctx, MAXSTRUCTARRAYCOUNT, expr, ";"
 {
 		if(main.RootStructure.HasItems)
 		{
@@ -439,7 +439,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		main.RootStructure.MaxStructureArrayCount = ValueStack[ValueStack.Depth-2].expr.Long;
 	    }
 	    break;
-	  case 26: // structctx -> structctx, MAXSTRINGLENGTH, expr, ";"
+	  case 26: // structctx -> structctx, MAXSTRINGLEN, expr, ";"
 {
 		if(main.RootStructure.HasItems)
 		{
@@ -452,7 +452,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 	  case 27: // structctx -> error, ";"
 { main.Notifies.OutError(LocationStack[LocationStack.Depth-2],"A syntax error has been occurred.");main.DeleteRoot();yyerrok(); }
 	    break;
-	  case 28: // structitem -> type, IDENTIFIER, ";"
+	  case 28: // structitem -> type, ID, ";"
 {
 		main.CloseLastBits();
 		SBItem item = main.CreateSBItem(ValueStack[ValueStack.Depth-2].str,ValueStack[ValueStack.Depth-3].typenode,null);
@@ -470,7 +470,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		CurrentSemanticValue.item = item;
 	    }
 	    break;
-	  case 29: // structitem -> type, IDENTIFIER, "[", expr, "]", ";"
+	  case 29: // structitem -> type, ID, "[", expr, "]", ";"
 {
 		main.CloseLastBits();
 		if(ValueStack[ValueStack.Depth-6].typenode.Type >= SBItem.Types.String8 && ValueStack[ValueStack.Depth-6].typenode.Type <= SBItem.Types.String8 + 3)
@@ -493,7 +493,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		CurrentSemanticValue.item = item;
 	    }
 	    break;
-	  case 30: // structitem -> type, IDENTIFIER, ":", NUMBER, ";"
+	  case 30: // structitem -> type, ID, ":", VALUE, ";"
 {
 		if(ValueStack[ValueStack.Depth-5].typenode.Type >= SBItem.Types.Float)
 		{
@@ -544,7 +544,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		CurrentSemanticValue.item = item;
 	    }
 	    break;
-	  case 33: // structitem -> type, "_", ":", NUMBER, ";"
+	  case 33: // structitem -> type, "_", ":", VALUE, ";"
 {
 		if(ValueStack[ValueStack.Depth-5].typenode.Type >= SBItem.Types.Float)
 		{
@@ -563,7 +563,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		CurrentSemanticValue.item = nitem;
 	    }
 	    break;
-	  case 34: // structitem -> SCRIPT, "(", IDENTIFIER, ")", ";"
+	  case 34: // structitem -> SCRIPT, "(", ID, ")", ";"
 {
 		main.CloseLastBits();
 		scbscript.SValue sv = main.RootStructure.SearchFunction(ValueStack[ValueStack.Depth-3].str);
@@ -579,28 +579,28 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		CurrentSemanticValue.item = item;
 	    }
 	    break;
-	  case 35: // type -> INT
+	  case 35: // type -> INT8
 { CurrentSemanticValue.typenode = new TypeNode(SBItem.Types.Int8); CurrentSemanticValue.typenode.Location = LocationStack[LocationStack.Depth-1]; }
 	    break;
-	  case 36: // type -> UINT
+	  case 36: // type -> UINT8
 { CurrentSemanticValue.typenode = new TypeNode(SBItem.Types.UInt8); CurrentSemanticValue.typenode.Location = LocationStack[LocationStack.Depth-1]; }
 	    break;
-	  case 37: // type -> INT2
+	  case 37: // type -> INT16
 { CurrentSemanticValue.typenode = new TypeNode(SBItem.Types.Int16); CurrentSemanticValue.typenode.Location = LocationStack[LocationStack.Depth-1]; }
 	    break;
-	  case 38: // type -> UINT2
+	  case 38: // type -> UINT16
 { CurrentSemanticValue.typenode = new TypeNode(SBItem.Types.UInt16); CurrentSemanticValue.typenode.Location = LocationStack[LocationStack.Depth-1]; }
 	    break;
-	  case 39: // type -> INT4
+	  case 39: // type -> INT32
 { CurrentSemanticValue.typenode = new TypeNode(SBItem.Types.Int32); CurrentSemanticValue.typenode.Location = LocationStack[LocationStack.Depth-1]; }
 	    break;
-	  case 40: // type -> UINT4
+	  case 40: // type -> UINT32
 { CurrentSemanticValue.typenode = new TypeNode(SBItem.Types.UInt32); CurrentSemanticValue.typenode.Location = LocationStack[LocationStack.Depth-1]; }
 	    break;
-	  case 41: // type -> INT8
+	  case 41: // type -> INT64
 { CurrentSemanticValue.typenode = new TypeNode(SBItem.Types.Int64); CurrentSemanticValue.typenode.Location = LocationStack[LocationStack.Depth-1]; }
 	    break;
-	  case 42: // type -> UINT8
+	  case 42: // type -> UINT64
 { CurrentSemanticValue.typenode = new TypeNode(SBItem.Types.UInt64); CurrentSemanticValue.typenode.Location = LocationStack[LocationStack.Depth-1]; }
 	    break;
 	  case 43: // type -> FLOAT
@@ -609,13 +609,13 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 	  case 44: // type -> DOUBLE
 { CurrentSemanticValue.typenode = new TypeNode(SBItem.Types.Double); CurrentSemanticValue.typenode.Location = LocationStack[LocationStack.Depth-1]; }
 	    break;
-	  case 45: // type -> CHAR, "(", stringtype, ")"
+	  case 45: // type -> STRING, "(", stringtype, ")"
 { ValueStack[ValueStack.Depth-2].typenode.Encode = main.RootStructure != null ? main.RootStructure.DefaultEncode : Encodings.ASCII; ValueStack[ValueStack.Depth-2].typenode.Location = LocationStack[LocationStack.Depth-4]; CurrentSemanticValue.typenode = ValueStack[ValueStack.Depth-2].typenode; }
 	    break;
-	  case 46: // type -> CHAR, "(", stringtype, ":", encodings, ")"
+	  case 46: // type -> STRING, "(", stringtype, ":", encodings, ")"
 { ValueStack[ValueStack.Depth-4].typenode.Encode = ValueStack[ValueStack.Depth-2].encode; ValueStack[ValueStack.Depth-4].typenode.Location = LocationStack[LocationStack.Depth-6]; CurrentSemanticValue.typenode = ValueStack[ValueStack.Depth-4].typenode; }
 	    break;
-	  case 47: // type -> FUNCTION, "(", IDENTIFIER, ")"
+	  case 47: // type -> FUNCTION, "(", ID, ")"
 {
 		if(main.RootStructure == null)	{
         		main.Notifies.OutError(LocationStack[LocationStack.Depth-4],"Illegal typedef.");
@@ -631,19 +631,19 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		CurrentSemanticValue.typenode.Location = LocationStack[LocationStack.Depth-4];
 	    }
 	    break;
-	  case 48: // type -> TYPENAME
+	  case 48: // type -> TYPE
 { CurrentSemanticValue.typenode = ValueStack[ValueStack.Depth-1].typenode; }
 	    break;
-	  case 49: // stringtype -> INTEGRITY
+	  case 49: // stringtype -> HEAD8
 { CurrentSemanticValue.typenode = new TypeNode(SBItem.Types.String8,(IBValue)null); }
 	    break;
-	  case 50: // stringtype -> DEPENDENCE
+	  case 50: // stringtype -> HEAD16
 { CurrentSemanticValue.typenode = new TypeNode(SBItem.Types.String16,(IBValue)null); }
 	    break;
-	  case 51: // stringtype -> INDEPENDENCE
+	  case 51: // stringtype -> HEAD32
 { CurrentSemanticValue.typenode = new TypeNode(SBItem.Types.String32,(IBValue)null); }
 	    break;
-	  case 52: // stringtype -> NOTER
+	  case 52: // stringtype -> NULL
 { CurrentSemanticValue.typenode = new TypeNode(SBItem.Types.StringNull,(IBValue)null); }
 	    break;
 	  case 53: // stringtype -> FIX, "(", expr, ")"
@@ -667,12 +667,12 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 	  case 59: // encodings -> UNICODE
 { CurrentSemanticValue.encode = Encodings.Unicode; }
 	    break;
-	  case 60: // val -> NUMBER
+	  case 60: // val -> VALUE
 {
 		CurrentSemanticValue.expr = new SBValue(ValueStack[ValueStack.Depth-1].v);
 	    }
 	    break;
-	  case 61: // val -> IDENTIFIER
+	  case 61: // val -> ID
 {
 		if(main.Current == null)
 		{
@@ -689,7 +689,7 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		}
 	    }
 	    break;
-	  case 62: // val -> SIZEOF, "(", IDENTIFIER, ")"
+	  case 62: // val -> SIZEOF, "(", ID, ")"
 {
 		if(main.Current == null)
 		{
@@ -718,21 +718,21 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		CurrentSemanticValue.expr = ValueStack[ValueStack.Depth-1].expr;
 	    }
 	    break;
-	  case 64: // expr -> MINUS, expr
+	  case 64: // expr -> MI, expr
 {
 		Expression expr = new Expression(Expression.Type.TMI,ValueStack[ValueStack.Depth-1].expr,null,null);
 		expr.Location = LocationStack[LocationStack.Depth-2];
 		CurrentSemanticValue.expr = expr;
 	    }
 	    break;
-	  case 65: // expr -> expr, MULT, expr
+	  case 65: // expr -> expr, MUL, expr
 {
         	Expression expr = new Expression(Expression.Type.MUL,ValueStack[ValueStack.Depth-3].expr,ValueStack[ValueStack.Depth-1].expr,null);
         	expr.Location = LocationStack[LocationStack.Depth-3];
 		CurrentSemanticValue.expr = expr;
 	    }
 	    break;
-	  case 66: // expr -> expr, DIVIDE, expr
+	  case 66: // expr -> expr, DIV, expr
 {
         	Expression expr = new Expression(Expression.Type.DIV,ValueStack[ValueStack.Depth-3].expr,ValueStack[ValueStack.Depth-1].expr,null);
         	expr.Location = LocationStack[LocationStack.Depth-3];
@@ -746,28 +746,28 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		CurrentSemanticValue.expr = expr;
 	    }
 	    break;
-	  case 68: // expr -> expr, PLUS, expr
+	  case 68: // expr -> expr, PL, expr
 {
         	Expression expr = new Expression(Expression.Type.PL,ValueStack[ValueStack.Depth-3].expr,ValueStack[ValueStack.Depth-1].expr,null);
         	expr.Location = LocationStack[LocationStack.Depth-3];
 		CurrentSemanticValue.expr = expr;
 	    }
 	    break;
-	  case 69: // expr -> expr, MINUS, expr
+	  case 69: // expr -> expr, MI, expr
 {
         	Expression expr = new Expression(Expression.Type.MI,ValueStack[ValueStack.Depth-3].expr,ValueStack[ValueStack.Depth-1].expr,null);
         	expr.Location = LocationStack[LocationStack.Depth-3];
 		CurrentSemanticValue.expr = expr;
 	    }
 	    break;
-	  case 70: // expr -> expr, ANDAND, expr
+	  case 70: // expr -> expr, AND2, expr
 {
         	Expression expr = new Expression(Expression.Type.AND2,ValueStack[ValueStack.Depth-3].expr,ValueStack[ValueStack.Depth-1].expr,null);
         	expr.Location = LocationStack[LocationStack.Depth-3];
 		CurrentSemanticValue.expr = expr;
 	    }
 	    break;
-	  case 71: // expr -> expr, OROR, expr
+	  case 71: // expr -> expr, OR2, expr
 {
         	Expression expr = new Expression(Expression.Type.OR2,ValueStack[ValueStack.Depth-3].expr,ValueStack[ValueStack.Depth-1].expr,null);
         	expr.Location = LocationStack[LocationStack.Depth-3];
@@ -816,14 +816,14 @@ public class Parser: ShiftReduceParser<ValueType, LexLocation>
 		CurrentSemanticValue.expr = expr;
 	    }
 	    break;
-	  case 78: // expr -> expr, CONDITION, expr, ":", expr
+	  case 78: // expr -> expr, QUESTION, expr, ":", expr
 {
         	Expression expr = new Expression(Expression.Type.Ternary,ValueStack[ValueStack.Depth-5].expr,ValueStack[ValueStack.Depth-3].expr,ValueStack[ValueStack.Depth-1].expr);
         	expr.Location = LocationStack[LocationStack.Depth-5];
 		CurrentSemanticValue.expr = expr;
 	    }
 	    break;
-	  case 79: // expr -> LP, expr, RP
+	  case 79: // expr -> "(", expr, ")"
 {CurrentSemanticValue.expr = ValueStack[ValueStack.Depth-2].expr;}
 	    break;
 	}
