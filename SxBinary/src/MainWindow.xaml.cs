@@ -544,7 +544,7 @@ namespace SxBinary
                 if (_commandLineArgs.Length == 1)
                 {
                     // パイプで開くよう伝え、終了する
-                    using (var pipeClient = new NamedPipeClientStream(Constants.ApplicationPipName))
+                    using (var pipeClient = new NamedPipeClientStream(Constants.ApplicationPipeName))
                     {
                         try
                         {
@@ -1352,7 +1352,7 @@ namespace SxBinary
                 try
                 {
                     pipeServer = new NamedPipeServerStream(
-                        Constants.ApplicationPipName, PipeDirection.InOut, 1);
+                        Constants.ApplicationPipeName, PipeDirection.InOut, 1);
                     // loop is shared with the callback below, so it is reset here before each new
                     // wait.
                     loop = true;

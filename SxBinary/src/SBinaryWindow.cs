@@ -55,7 +55,7 @@ public class SBinaryWindow : IDisposable
     {
         _histories = new Histories(this);
         // Static, so every instance sets it again to the same path.
-        HistoryFolder = Path.Combine(MainWindow.TemporaryFolder, Constants.HistoryFoldeName);
+        HistoryFolder = Path.Combine(MainWindow.TemporaryFolder, Constants.HistoryFolderName);
         Directory.CreateDirectory(HistoryFolder);
         Clear();
     }
