@@ -57,7 +57,7 @@ namespace SxBinary
 		}
 
 		/// <summary>
-		/// _rootを返す。
+		/// _rootStructureを返す。
 		/// </summary>
 		public SBStructure RootStructure
 		{
